@@ -371,11 +371,11 @@ namespace Service_TEC_1089
         {
             // The port is reset before it is closed, and the handle is then cleared so a later
             // reconnect starts from null.
-            if (Module1.nq != null)
+            if (Module1.FtdiHandle != null)
             {
-                Module1.FT_ResetPort(Module1.nq);
-                Module1.FT_Close(Module1.nq);
-                Module1.nq = null;
+                Module1.FT_ResetPort(Module1.FtdiHandle);
+                Module1.FT_Close(Module1.FtdiHandle);
+                Module1.FtdiHandle = null;
             }
         }
         void ETH_CommError()
@@ -421,9 +421,9 @@ namespace Service_TEC_1089
                 BootloaderRun();
                 // A pending reset sets Module1.le first so that the communication failure expected
                 // during the reset does not raise the error dialog in CommError.
-                if ((true == Module1.ms))
+                if ((true == Module1.ResetRequest))
                 {
-                    Module1.ms = false;
+                    Module1.ResetRequest = false;
                     Module1.le = true;
                     CommSetTimeout(STimeout.SeSoTimeoutMedium);
                     ResetTheDevice();
@@ -534,9 +534,9 @@ namespace Service_TEC_1089
         }
         void ServiceEvents()
         {
-            if (Module1.mu)
+            if (Module1.ReadConfigRequest)
             {
-                Module1.mu = false;
+                Module1.ReadConfigRequest = false;
                 PAR_Config(0);
                 if (false == Module1.mz)
                 {
@@ -545,9 +545,9 @@ namespace Service_TEC_1089
             }
             // The write step (PAR_Config(2)) is followed by PAR_Config(1). The result is checked
             // through Module1.mz afterwards.
-            if (Module1.mt)
+            if (Module1.WriteConfigRequest)
             {
-                Module1.mt = false;
+                Module1.WriteConfigRequest = false;
                 PAR_Config(2);
                 PAR_Config(1);
 
@@ -565,15 +565,15 @@ namespace Service_TEC_1089
 
         void ChekAdsSelfTestTriggerButtons()
         {
-            if (Module1.ma)
+            if (Module1.AdsSelfTestTrigger1Request)
             {
-                Module1.ma = false;
+                Module1.AdsSelfTestTrigger1Request = false;
                 LUT_WriteInt(6051, 1, 1);
             }
 
-            if (Module1.lz)
+            if (Module1.AdsSelfTestTrigger2Request)
             {
-                Module1.lz = false;
+                Module1.AdsSelfTestTrigger2Request = false;
                 LUT_WriteInt(6051, 2, 1);
             }
         }
@@ -583,49 +583,49 @@ namespace Service_TEC_1089
             // Handles at most one pending request per pass. Any handler returning true ends the
             // pass, and the remaining flags stay set until a later pass.
             Module1.lu = 0;
-            if (Module1.mq)
+            if (Module1.ParReadRequest)
             {
-                Module1.mq = false;
+                Module1.ParReadRequest = false;
                 if (Control_ReadParameter())
                 {
                     return;
                 }
             }
-            if (Module1.mp)
+            if (Module1.SetFloat32ParamRequest)
             {
-                Module1.mp = false;
+                Module1.SetFloat32ParamRequest = false;
                 if (Control_SetAsFloatParameter())
                 {
                     return;
                 }
             }
-            if (Module1.mo)
+            if (Module1.SetInt32ParamRequest)
             {
-                Module1.mo = false;
+                Module1.SetInt32ParamRequest = false;
                 if (Control_SetAsintParameter())
                 {
                     return;
                 }
             }
-            if (Module1.mn)
+            if (Module1.ResetDeviceRequest)
             {
-                Module1.mn = false;
+                Module1.ResetDeviceRequest = false;
                 if (Control_SendReset())
                 {
                     return;
                 }
             }
-            if (Module1.mj)
+            if (Module1.MeParComReadLimitRequest)
             {
-                Module1.mj = false;
+                Module1.MeParComReadLimitRequest = false;
                 if (Control_ReadLimit())
                 {
                     return;
                 }
             }
-            if (Module1.mc)
+            if (Module1.SendMeparStringRequest)
             {
-                Module1.mc = false;
+                Module1.SendMeparStringRequest = false;
                 Send_mepar_FileString();
             }
         }
@@ -679,18 +679,18 @@ namespace Service_TEC_1089
         void BootloaderRun()
         {
             // Runs up to 10 bootloader steps per timer pass, and stops stepping as soon as
-            // Module1.mr is cleared.
+            // Module1.UpdateDeviceRequest is cleared.
             int i = 10;
             do
             {
-                if (Module1.mr == true)
+                if (Module1.UpdateDeviceRequest == true)
                 {
                     BootloaderExec();
                 }
                 i--;
             } while (i > 0);
 
-            if (Module1.mr == false)
+            if (Module1.UpdateDeviceRequest == false)
             {
                 label_BootloaderStatus.Text = "Idle";
             }
@@ -701,7 +701,7 @@ namespace Service_TEC_1089
             string errorText = "Firmware Update Error\n" + text;
             BootloaderSeSoTcpErrorText = errorText;
             // Show the Error Message
-            if (Module1.mv)
+            if (Module1.BootloaderInteractive)
             {
                 MessageBox.Show(errorText, "Bootloader Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
@@ -770,7 +770,7 @@ namespace Service_TEC_1089
             // Show the Error Message
             string errorText = "Firmware Update Error:\n" + payload + "\nFlags: " + flags_str;
             BootloaderSeSoTcpErrorText = errorText;
-            if (Module1.mv)
+            if (Module1.BootloaderInteractive)
             {
                 MessageBox.Show(errorText, "Bootloader Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
@@ -783,7 +783,7 @@ namespace Service_TEC_1089
             // Restores the normal polling interval and stops the bootloader. It also marks the
             // status as Error for the TCP interface.
             timer_com.Interval = FTDI_GetTimeToWaitForUSB();
-            Module1.mr = false;
+            Module1.UpdateDeviceRequest = false;
             progressBar_Bootloader.Value = 0;
             progressBar_Bootloader.Style = ProgressBarStyle.Continuous;
             BootloaderSeSoTcpStatus = BootloaderSeSoTcpStatuses.Error;
@@ -921,22 +921,22 @@ namespace Service_TEC_1089
             Module1.kg = status;
 			
 			
-            if (Module1.mm)
+            if (Module1.AutoTuneStartRequest)
             {
-                Module1.mm = false;
+                Module1.AutoTuneStartRequest = false;
                 // The model speed must be written before the start command so tuning runs with the
                 // selected speed.
                 AutoTune_WriteInt(51002, 1, comboBox_AutoTune_ThermalModelSpeed.SelectedIndex);
                 AutoTune_WriteInt(51000, 1, 1);  // Start autotuning algorithm
             }
-            if (Module1.ml)
+            if (Module1.AutoTuneStopRequest)
             {
-                Module1.ml = false;
+                Module1.AutoTuneStopRequest = false;
                 AutoTune_WriteInt(51001, 1, 1); // Stop autotuning algorithm and switch back to controller
             }
-            if (Module1.mk)
+            if (Module1.AutoTuneCopyRequest)
             {
-                Module1.mk = false;
+                Module1.AutoTuneCopyRequest = false;
                 // The slow PI set has no derivative part, so TD is forced to 0.
                 if (checkBox_AutoTuning_UseSlowPI_Values.Checked)
                 {

@@ -604,19 +604,19 @@ namespace Service_TEC_1089
 
 		private void TCPIF_WriteConfig(string[] Fields)
 		{
-			Module1.mt = true;
+			Module1.WriteConfigRequest = true;
 			SeSoTCP_AddTxMessage("!OK_IF_NO_COM_ERROR!");
 		}
 
 		private void TCPIF_ReadConfig(string[] Fields)
 		{
-			Module1.mu = true;
+			Module1.ReadConfigRequest = true;
 			SeSoTCP_AddTxMessage("!OK_IF_NO_COM_ERROR!");
 		}
 
 		private void TCPIF_ResetTEC(string[] Fields)
 		{
-			Module1.ms = true;
+			Module1.ResetRequest = true;
 			SeSoTCP_AddTxMessage("OK");
 		}
 
@@ -700,7 +700,7 @@ namespace Service_TEC_1089
 					}
 					else if (Value == "Expert.ADS Self Check.CH1 Settings.Set Trigger")
 					{
-						Module1.ma = true;
+						Module1.AdsSelfTestTrigger1Request = true;
 						SeSoTCP_AddTxMessage("OK");
 					}
 					else if (Value == "ME.System Settings.Hardware Version")

@@ -26,7 +26,7 @@ namespace Service_TEC_1089{
 				}
 }
 		}
-		private void ReleaseComponents(){
+		private void delete_components(){
 			// Освободите все используемые ресурсы.
 			System.ComponentModel.IContainer container=components;
 			if(container!=null){

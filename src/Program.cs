@@ -1,0 +1,29 @@
+using System;
+using System.Configuration;
+using System.Windows.Forms;
+
+namespace Service_TEC_1089
+{
+    static class Program
+    {
+        [STAThread]
+        static void Main()
+        {
+            ReadSettings();
+            Application.EnableVisualStyles();
+            Application.Run(new Form1());
+        }
+
+        /// <summary>Reads App.config's appSettings into Module1.</summary>
+        internal static void ReadSettings()
+        {
+            var s = ConfigurationManager.AppSettings;
+            Module1.lq = bool.Parse(s["Ethernet"]);
+            Module1.DeviceIp = s["DeviceIp"];
+            Module1.DevicePort = int.Parse(s["DevicePort"]);
+            Module1.lg = bool.Parse(s["TcpInterface"]);
+            Module1.lf = int.Parse(s["TcpInterfacePort"]);
+            Module1.ld = bool.Parse(s["FastUsbWaits"]);
+        }
+    }
+}
