@@ -98,6 +98,24 @@ namespace Service_TEC_1089.Tests
             return Ui(f => typeof(Form1).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(f, args));
         }
 
+        /// <summary>Clicks a button as a user does: its tab page is brought to the front first.</summary>
+        public void Click(Func<Form1, Button> button)
+        {
+            Ui(f =>
+            {
+                Control page = button(f);
+                while (page != null && !(page is TabPage))
+                {
+                    page = page.Parent;
+                }
+                if (page != null)
+                {
+                    f.tabControl1.SelectedTab = (TabPage)page;
+                }
+                button(f).PerformClick();
+            });
+        }
+
         public static void WaitFor(Func<bool> condition, string what, int ms = 15000)
         {
             var end = DateTime.Now.AddMilliseconds(ms);
