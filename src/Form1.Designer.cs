@@ -25,7 +25,8 @@ namespace Service_TEC_1089
             label_PAR_TO1_ADCADJ_A1, label_ATune_Hint, label_AutoTune_Status, label_AutoTune_2a, label_AutoTune_2d,
             label_AutoTune_Ku, label_AutoTune_Tu, label_AutoTune_Kp, label_AutoTune_Ti, label_AutoTune_Td,
             label_AutoTune_SlowKp, label_AutoTune_SlowTi, label_AutoTune_RampMaxSpeed, label_AutoTune_RampProxWidth,
-            label_AutoTuning_DPartDampingValue, label_BootloaderStatus, label_ErrorText;
+            label_AutoTuning_DPartDampingValue, label_BootloaderStatus, label_ErrorText,
+            label_ControlParInt, label_ControlParFloat, label_ControlLimits, label_ControlStatus;
         internal TextBox textBox_login, textBox_debug, textBox_BootloaderPath, textBox_PAR_TEMP1_REGUL_NOM,
             textBox_PAR_TEC1_Set_I, textBox_PAR_TEC1_Set_U, textBox_PAR_TEMP1_REGUL_KP, textBox_PAR_TEMP1_REGUL_TI,
             textBox_PAR_TEMP1_REGUL_TD, textBox_PAR_TEMP1_REGUL_D_PT1, textBox_PAR_TEMP1_NOM_RAMP_S2,
@@ -36,7 +37,8 @@ namespace Service_TEC_1089
             textBox_PAR_LDD_CAL_G_RES2, textBox_PAR_LDD_CAL_G_RES3, textBox_PAR_LDD_DIG_VAL_VOLT1,
             textBox_PAR_LDD_DIG_VAL_VOLT2, textBox_PAR_LDD_DIG_VAL_VOLT3, textBox_FastChart_ObjT_Max,
             textBox_FastChart_ObjT_Min, textBox_FastChart_Current_Max, textBox_FastChart_Current_Min,
-            textBox_FastChart_CtrlV_Max, textBox_FastChart_CtrlV_Min;
+            textBox_FastChart_CtrlV_Max, textBox_FastChart_CtrlV_Min,
+            textBox_ControlParId, textBox_ControlParInstance, textBox_ControlParValue, textBox_ServiceComAddress, textBox_SetAddress;
         internal ComboBox comboBox_PAR_TEC1_MODE, comboBox_PAR_TEC_EN1, comboBox_PAR_TCTRL_CYCLE1,
             comboBox_PAR_TOBJ_MEAS_TYPE1, comboBox_TempMeasCh1PGAGain, comboBox_PAR_TOBJ_PGA_BYPASS1,
             comboBox_TempMeasCh1_ISource, comboBox_PAR_TOBJ_IOUT21, comboBox_PAR_IN_VOLT_RANGE, comboBox_PAR_HW_TEST_MODE,
@@ -144,11 +146,16 @@ namespace Service_TEC_1089
             Put(tabPage_Maintenance, "Lookup table", button_LUT_LoadCSVFile = Btn("Load CSV file"), button_LUT_Download = Btn("Download"));
             Put(tabPage_Maintenance, "Table 1", button_LUT1_Start = Btn("Start"), button_LUT1_Cancel = Btn("Cancel"));
             Put(tabPage_Maintenance, "Table 2", button_LUT2_Start = Btn("Start"), button_LUT2_Cancel = Btn("Cancel"));
-            Put(tabPage_Maintenance, null, button_SetAddress_Set = Btn("Set address"));
+            Put(tabPage_Maintenance, "New device address", textBox_SetAddress = new TextBox(), button_SetAddress_Set = Btn("Set address"));
+            Put(tabPage_Control, "Parameter id / instance", textBox_ControlParId = new TextBox(), textBox_ControlParInstance = new TextBox { Text = "1" });
+            Put(tabPage_Control, "Value", textBox_ControlParValue = new TextBox());
+            Put(tabPage_Control, "Read as integer / float", label_ControlParInt = new Label { AutoSize = true }, label_ControlParFloat = new Label { AutoSize = true });
+            Put(tabPage_Control, "Limits", label_ControlLimits = new Label { AutoSize = true });
+            Put(tabPage_Control, "Status", label_ControlStatus = new Label { AutoSize = true });
             Put(tabPage_Control, null, button_ParRead = Btn("Read"), button_SetAsFloat32Param = Btn("Set as float"),
                 button_SetAsint32Param = Btn("Set as integer"), button_MeParCom_ReadLimit = Btn("Read limits"),
                 button_ResetDevice = Btn("Reset device"));
-            Put(tabPage_Control, null, button_SetDeviceAddressForServiceCom = Btn("Set device address for service com"),
+            Put(tabPage_Control, "Device address", textBox_ServiceComAddress = new TextBox(), button_SetDeviceAddressForServiceCom = Btn("Set device address for service com"),
                 checkBox_DisableSericeCom = Chk("Disable service communication"));
             Put(tabPage_Debug, null, checkBox_EnableDebugOutput = Chk("Enable debug output"));
             Put(tabPage_Debug, null, textBox_debug = new TextBox { Multiline = true, ScrollBars = ScrollBars.Vertical, Size = new Size(900, 500) });

@@ -150,17 +150,18 @@ namespace Service_TEC_1089
             return true;
         }
 
-        /// <summary>Writes a parameter's raw 32 bits; false when the request failed or was refused.</summary>
-        unsafe bool PAR_Write(int id, int instance, uint value)
+        /// <summary>Writes a parameter's raw 32 bits (address 255 reaches every device); false when the request failed or was refused.</summary>
+        unsafe bool PAR_Write(int id, int instance, uint value, byte adress = 0)
         {
             byte* request = stackalloc byte[16];
             uint length = PAR_Request(request, "VS", id, instance);
-            for (int shift = 24; shift >= 0; shift -= 8)
-            {
-                AddUcHex(request + length, (byte)(value >> shift));
-                length += 2;
-            }
-            return ME_Set((byte)Module1.mx, length, request) == 0;
+            AddUlHex(request + length, value);
+            return ME_Set(adress, length + 8, request) == 0;
+        }
+
+        void LUT_WriteInt(int id, int instance, int value)
+        {
+            PAR_Write(id, instance, (uint)value);
         }
 
         static unsafe uint FloatBits(float value)
@@ -234,7 +235,7 @@ namespace Service_TEC_1089
         /// Runs the parameter table: 9 identification, 0 read the configuration into the controls (clears
         /// Module1.mz on failure), 2 take and check the input values, 1 send the checked ones (hardware
         /// configuration only with Module1.HwConfigAccess) and read them back, 4 monitor values, 8 colour the bad
-        /// input fields, 10 append the checked values to meparData.
+        /// input fields, 10 append the values that 1 sends to meparData.
         /// </summary>
         void PAR_Config(int mode)
         {
@@ -242,6 +243,7 @@ namespace Service_TEC_1089
             {
                 ParRecord r = ParTable[i];
                 bool config = char.IsLower(r.Type);
+                bool send = r.Valid && (r.Page != tabPage_ME || Module1.HwConfigAccess);
                 switch (mode)
                 {
                     case 9:
@@ -267,7 +269,7 @@ namespace Service_TEC_1089
                         r.Valid = config && PAR_Check(i);
                         break;
                     case 1:
-                        if (r.Valid && (r.Page != tabPage_ME || Module1.HwConfigAccess))
+                        if (send)
                         {
                             PAR_Write(r.Id, r.Instance, r.Value);
                             if (!Module1.na || !PAR_ReadRecord(i, true))
@@ -283,7 +285,7 @@ namespace Service_TEC_1089
                         }
                         break;
                     case 10:
-                        if (r.Valid)
+                        if (send)
                         {
                             meparData += string.Format("{0} {1} {2}\r\n", r.Id, r.Instance, (int)r.Value);
                         }

@@ -5,7 +5,6 @@ namespace Service_TEC_1089
         float AutoTune_ReadFloat(int id, int inst) { return 0; }
         int AutoTune_ReadInt(int id, int inst) { return 0; }
         void AutoTune_WriteInt(int id, int inst, int v) { }
-        void LUT_WriteInt(int id, int inst, int v) { }
         void FastChart_TemperatureScale() { }
         void FastChart_CurrentScale() { }
         void FastChart_CtrlVScale() { }
@@ -14,8 +13,6 @@ namespace Service_TEC_1089
         void TCPIF_ImportConfig(string[] f) { }
         void TCPIF_ExportConfig(string[] f) { }
         void TCPIF_DSO(string[] f) { }
-        void ServiceSpecialFunctions() { }
-        void Send_mepar_FileString() { }
         void LUT_StatusCH1() { }
         void LUT_OpenCSVFile() { }
         void LUT_EventsCH1() { }
@@ -27,12 +24,6 @@ namespace Service_TEC_1089
         void Debug_WriteMonitorDataToFile() { }
         void DSO_Run() { }
         void DSO_CsvStartLogging() { }
-        bool Control_SetAsintParameter() { return false; }
-        bool Control_SetAsFloatParameter() { return false; }
-        bool Control_SendReset() { return false; }
-        bool Control_ReadParameter() { return false; }
-        bool Control_ReadLimit() { return false; }
-        void ChangeServiceCommunication() { }
         void CSV_SaveMonitorData_Run() { }
         void CSV_DataTableToCSVFile(System.Data.DataTable t, string f, bool all) { }
         void CSV_ChangeLogInterval() { }

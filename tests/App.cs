@@ -19,7 +19,7 @@ namespace Service_TEC_1089.Tests
     /// <summary>
     /// The program as Program.Main starts it (settings in Module1, then Form1 in a message loop on its own STA
     /// thread) against the device stand-in on a free loopback port, with the TCP command interface on.
-    /// Message boxes are closed as they open, and their captions are kept in Dialogs.
+    /// Dialogs are closed as they open, and their captions are kept in Dialogs.
     /// </summary>
     public sealed class App : IDisposable
     {
@@ -71,6 +71,7 @@ namespace Service_TEC_1089.Tests
             ui.Start();
             Assert.True(ready.WaitOne(30000), "window did not open");
         }
+
 
         public static int FreePort()
         {
