@@ -18,6 +18,7 @@ namespace Service_TEC_1089
             if (Module1.lx != null)
             {
                 Module1.fclose(Module1.lx);
+                Module1.lx = null;
             }
         }
         unsafe void strcpy_wc(sbyte* Dest, char* Src)
@@ -77,6 +78,10 @@ namespace Service_TEC_1089
 
         unsafe void GetMilisecondsOfDay(sbyte* str)
         {
+            fixed (char* text = ((long)DateTime.Now.TimeOfDay.TotalMilliseconds).ToString())
+            {
+                strcpy_wc(str, text);
+            }
         }
         void DebugMsg(String s)
 		{

@@ -38,7 +38,8 @@ namespace Service_TEC_1089
             textBox_PAR_LDD_DIG_VAL_VOLT2, textBox_PAR_LDD_DIG_VAL_VOLT3, textBox_FastChart_ObjT_Max,
             textBox_FastChart_ObjT_Min, textBox_FastChart_Current_Max, textBox_FastChart_Current_Min,
             textBox_FastChart_CtrlV_Max, textBox_FastChart_CtrlV_Min,
-            textBox_ControlParId, textBox_ControlParInstance, textBox_ControlParValue, textBox_ServiceComAddress, textBox_SetAddress;
+            textBox_ControlParId, textBox_ControlParInstance, textBox_ControlParValue, textBox_ServiceComAddress, textBox_SetAddress,
+            textBox_MonitorLogInterval;
         internal ComboBox comboBox_PAR_TEC1_MODE, comboBox_PAR_TEC_EN1, comboBox_PAR_TCTRL_CYCLE1,
             comboBox_PAR_TOBJ_MEAS_TYPE1, comboBox_TempMeasCh1PGAGain, comboBox_PAR_TOBJ_PGA_BYPASS1,
             comboBox_TempMeasCh1_ISource, comboBox_PAR_TOBJ_IOUT21, comboBox_PAR_IN_VOLT_RANGE, comboBox_PAR_HW_TEST_MODE,
@@ -63,8 +64,8 @@ namespace Service_TEC_1089
         internal Chart chart1, chart2;
         internal DataSet dataSet1;
         internal Timer timer_com, timer_ChartRun, timer_SaveMoniData;
-        internal OpenFileDialog openFileDialog_hex;
-        internal SaveFileDialog saveFileDialog_CSV, saveFileDialog_mepar;
+        internal OpenFileDialog openFileDialog_hex, openFileDialog_ini;
+        internal SaveFileDialog saveFileDialog_CSV, saveFileDialog_mepar, saveFileDialog_ini;
 
         private void InitializeComponent()
         {
@@ -101,7 +102,7 @@ namespace Service_TEC_1089
             Put(tabPage_Monitor, "Error Text", label_ErrorText = new Label { AutoSize = true });
             Put(tabPage_Monitor, "Unique Id", label_UniqueId = new Label { AutoSize = true });
             Put(tabPage_Monitor, null, button_StartLogFile = Btn("Start log file"), button_StopLogFile = Btn("Stop log file"));
-            Put(tabPage_Monitor, null, button_SetMonitorlogIntervall = Btn("Set interval"),
+            Put(tabPage_Monitor, "Monitor history interval [s]", textBox_MonitorLogInterval = new TextBox { Text = "1" }, button_SetMonitorlogIntervall = Btn("Set interval"),
                 button_ExportLoggedDataToCSV = Btn("Export to CSV"), checkBox_ExportAllValuesToCSV = Chk("Export all values"),
                 button_ClearMonitorData = Btn("Clear"));
             Put(tabPage_Chart, null, checkBox_Chart_ObjTemp1 = Chk("Object Temperature"), checkBox_Chart_Current1 = Chk("Output Current"),
@@ -119,7 +120,7 @@ namespace Service_TEC_1089
             Put(tabPage_FastChart, null, chart2 = NewChart(5));
             Put(tabPage_Settings, null, button_ReadConfig = Btn("Read Config"), button_WriteConfig = Btn("Write Config"),
                 button_ImportConfig = Btn("Import Config"), button_ExportConfig = Btn("Export Config"),
-                checkBox_ImportExpertSettings = Chk("Import expert temperature measurement settings"));
+                checkBox_ImportExpertSettings = Chk("Do not import expert temperature measurement settings"));
             Put(tabPage_Settings, null, button_create_meparFile = Btn("Create mepar file"), button_Send_mepar_String = Btn("Send mepar string"));
             Put(tabPage_TemperatureObject, "Hardware depending default settings", comboBox_ExpertTempLoadDefault = Combo(),
                 button_ExpertTempLoadDefault = Btn("Load"));
@@ -165,6 +166,8 @@ namespace Service_TEC_1089
             openFileDialog_hex = new OpenFileDialog();
             saveFileDialog_CSV = new SaveFileDialog();
             saveFileDialog_mepar = new SaveFileDialog();
+            openFileDialog_ini = new OpenFileDialog { Filter = "INI files|*.ini|All files|*.*" };
+            saveFileDialog_ini = new SaveFileDialog { Filter = "INI files|*.ini|All files|*.*" };
             timer_com = new Timer(components) { Interval = FTDI_GetTimeToWaitForUSB(), Enabled = true };
             timer_ChartRun = new Timer(components) { Interval = 1000, Enabled = true };
             timer_SaveMoniData = new Timer(components) { Interval = 1000, Enabled = true };
@@ -227,6 +230,9 @@ namespace Service_TEC_1089
             button_DSO_StopLogging.Click += button_DSO_StopLogging_Click;
             button_PAR_ADS_SELFT_TRIGGER1.Click += button_PAR_ADS_SELFT_TRIGGER1_Click;
             button_PAR_ADS_SELFT_TRIGGER2.Click += button_PAR_ADS_SELFT_TRIGGER2_Click;
+            button_ExportConfig.Enabled = button_create_meparFile.Enabled = button_UpdateDevice.Enabled = button_DSO_StopLogging.Enabled = false;
+            checkBox_Chart_ObjTemp1.Checked = checkBox_Chart_Current1.Checked = checkBox_Chart_CtrVar1.Checked = true;
+            checkBox_FastChart_ObjTemp1.Checked = checkBox_FastChart_Current1.Checked = checkBox_FastChart_CtrlV1.Checked = true;
             ChartInit();
         }
 

@@ -20,6 +20,7 @@ namespace Service_TEC_1089
             public float Min, Max;
             public TextBox Input;
             public TabPage Page;
+            public string Caption;
             public uint Value;
             public bool Valid;
         }
@@ -31,7 +32,7 @@ namespace Service_TEC_1089
             int i = ParTable.Count;
             BulkParRecord_LabelValues[i] = label;
             BulkParRecord_ComboValues[i] = input as ComboBox;
-            ParTable.Add(new ParRecord { Type = type, Id = id, Instance = instance, Min = min, Max = max, Input = input as TextBox, Page = page });
+            ParTable.Add(new ParRecord { Type = type, Id = id, Instance = instance, Min = min, Max = max, Input = input as TextBox, Page = page, Caption = caption });
             label.AutoSize = true;
             if (input == null)
             {

@@ -9,24 +9,15 @@ namespace Service_TEC_1089
         void FastChart_CurrentScale() { }
         void FastChart_CtrlVScale() { }
         void Chart_Temp_Set() { }
-        void open_new_file() { }
-        void TCPIF_ImportConfig(string[] f) { }
-        void TCPIF_ExportConfig(string[] f) { }
         void TCPIF_DSO(string[] f) { }
         void LUT_StatusCH1() { }
         void LUT_OpenCSVFile() { }
         void LUT_EventsCH1() { }
         void LUT_DownloadManager() { }
-        void ImportIniConfig() { }
-        void ExportIniConfig() { }
         void GraphFunctions_Run() { }
         void FastGraph_Run() { }
-        void Debug_WriteMonitorDataToFile() { }
         void DSO_Run() { }
         void DSO_CsvStartLogging() { }
-        void CSV_SaveMonitorData_Run() { }
-        void CSV_DataTableToCSVFile(System.Data.DataTable t, string f, bool all) { }
-        void CSV_ChangeLogInterval() { }
         void BootloaderExec() { }
     }
 }
