@@ -160,6 +160,25 @@ namespace Service_TEC_1089
             return ME_Set(adress, length + 8, request) == 0;
         }
 
+        float AutoTune_ReadFloat(int id, int instance)
+        {
+            uint value;
+            PAR_Read(id, instance, out value);
+            return BitsFloat(value);
+        }
+
+        int AutoTune_ReadInt(int id, int instance)
+        {
+            uint value;
+            PAR_Read(id, instance, out value);
+            return (int)value;
+        }
+
+        void AutoTune_WriteInt(int id, int instance, int value)
+        {
+            PAR_Write(id, instance, (uint)value);
+        }
+
         void LUT_WriteInt(int id, int instance, int value)
         {
             PAR_Write(id, instance, (uint)value);

@@ -2,9 +2,6 @@ namespace Service_TEC_1089
 {
     public partial class Form1
     {
-        float AutoTune_ReadFloat(int id, int inst) { return 0; }
-        int AutoTune_ReadInt(int id, int inst) { return 0; }
-        void AutoTune_WriteInt(int id, int inst, int v) { }
         void FastChart_TemperatureScale() { }
         void FastChart_CurrentScale() { }
         void FastChart_CtrlVScale() { }
