@@ -26,7 +26,8 @@ namespace Service_TEC_1089
             label_AutoTune_Ku, label_AutoTune_Tu, label_AutoTune_Kp, label_AutoTune_Ti, label_AutoTune_Td,
             label_AutoTune_SlowKp, label_AutoTune_SlowTi, label_AutoTune_RampMaxSpeed, label_AutoTune_RampProxWidth,
             label_AutoTuning_DPartDampingValue, label_BootloaderStatus, label_ErrorText,
-            label_ControlParInt, label_ControlParFloat, label_ControlLimits, label_ControlStatus;
+            label_ControlParInt, label_ControlParFloat, label_ControlLimits, label_ControlStatus,
+            label_PAR_TARGET_TEMP, label_PAR_CTRL_VAR1;
         internal TextBox textBox_login, textBox_debug, textBox_BootloaderPath, textBox_PAR_TEMP1_REGUL_NOM,
             textBox_PAR_TEC1_Set_I, textBox_PAR_TEC1_Set_U, textBox_PAR_TEMP1_REGUL_KP, textBox_PAR_TEMP1_REGUL_TI,
             textBox_PAR_TEMP1_REGUL_TD, textBox_PAR_TEMP1_REGUL_D_PT1, textBox_PAR_TEMP1_NOM_RAMP_S2,
@@ -39,7 +40,7 @@ namespace Service_TEC_1089
             textBox_FastChart_ObjT_Min, textBox_FastChart_Current_Max, textBox_FastChart_Current_Min,
             textBox_FastChart_CtrlV_Max, textBox_FastChart_CtrlV_Min,
             textBox_ControlParId, textBox_ControlParInstance, textBox_ControlParValue, textBox_ServiceComAddress, textBox_SetAddress,
-            textBox_MonitorLogInterval;
+            textBox_MonitorLogInterval, textBox_Chart_TempMin, textBox_Chart_TempMax;
         internal ComboBox comboBox_PAR_TEC1_MODE, comboBox_PAR_TEC_EN1, comboBox_PAR_TCTRL_CYCLE1,
             comboBox_PAR_TOBJ_MEAS_TYPE1, comboBox_TempMeasCh1PGAGain, comboBox_PAR_TOBJ_PGA_BYPASS1,
             comboBox_TempMeasCh1_ISource, comboBox_PAR_TOBJ_IOUT21, comboBox_PAR_IN_VOLT_RANGE, comboBox_PAR_HW_TEST_MODE,
@@ -65,7 +66,7 @@ namespace Service_TEC_1089
         internal DataSet dataSet1;
         internal Timer timer_com, timer_ChartRun, timer_SaveMoniData;
         internal OpenFileDialog openFileDialog_hex, openFileDialog_ini;
-        internal SaveFileDialog saveFileDialog_CSV, saveFileDialog_mepar, saveFileDialog_ini;
+        internal SaveFileDialog saveFileDialog_CSV, saveFileDialog_mepar, saveFileDialog_ini, saveFileDialog_DSO;
 
         private void InitializeComponent()
         {
@@ -106,7 +107,8 @@ namespace Service_TEC_1089
                 button_ExportLoggedDataToCSV = Btn("Export to CSV"), checkBox_ExportAllValuesToCSV = Chk("Export all values"),
                 button_ClearMonitorData = Btn("Clear"));
             Put(tabPage_Chart, null, checkBox_Chart_ObjTemp1 = Chk("Object Temperature"), checkBox_Chart_Current1 = Chk("Output Current"),
-                checkBox_Chart_CtrVar1 = Chk("Control Variable"), button_Chart_Temp_Set = Btn("Set"));
+                checkBox_Chart_CtrVar1 = Chk("Control Variable"));
+            Put(tabPage_Chart, "Temperature axis min / max", textBox_Chart_TempMin = new TextBox(), textBox_Chart_TempMax = new TextBox(), button_Chart_Temp_Set = Btn("Set"));
             Put(tabPage_Chart, null, chart1 = NewChart(7));
             Put(tabPage_FastChart, null, button_FastChartLoadData = Btn("Load data"), checkBox_FastChart_ObjTemp1 = Chk("Object Temperature"),
                 checkBox_FastChart_Current1 = Chk("Output Current"), checkBox_FastChart_CtrlV1 = Chk("Control Variable"));
@@ -166,6 +168,7 @@ namespace Service_TEC_1089
             openFileDialog_hex = new OpenFileDialog();
             saveFileDialog_CSV = new SaveFileDialog();
             saveFileDialog_mepar = new SaveFileDialog();
+            saveFileDialog_DSO = new SaveFileDialog { Filter = "CSV files|*.csv" };
             openFileDialog_ini = new OpenFileDialog { Filter = "INI files|*.ini|All files|*.*" };
             saveFileDialog_ini = new SaveFileDialog { Filter = "INI files|*.ini|All files|*.*" };
             timer_com = new Timer(components) { Interval = FTDI_GetTimeToWaitForUSB(), Enabled = true };
@@ -233,6 +236,7 @@ namespace Service_TEC_1089
             button_ExportConfig.Enabled = button_create_meparFile.Enabled = button_UpdateDevice.Enabled = button_DSO_StopLogging.Enabled = false;
             checkBox_Chart_ObjTemp1.Checked = checkBox_Chart_Current1.Checked = checkBox_Chart_CtrVar1.Checked = true;
             checkBox_FastChart_ObjTemp1.Checked = checkBox_FastChart_Current1.Checked = checkBox_FastChart_CtrlV1.Checked = true;
+            checkBox_FastChart_ObjT_AutoScale.Checked = checkBox_FastChart_Current_AutoScale.Checked = checkBox_FastChart_CtrlV_AutoScale.Checked = true;
             ChartInit();
         }
 
@@ -277,10 +281,15 @@ namespace Service_TEC_1089
         static Chart NewChart(int series)
         {
             var chart = new Chart { Size = new Size(900, 450) };
-            chart.ChartAreas.Add(new ChartArea());
+            string[] areas = { "Temperature", "Current", "Control Variable" };
+            foreach (string area in areas)
+            {
+                chart.ChartAreas.Add(new ChartArea { Name = area });
+            }
             for (int i = 0; i < series; i++)
             {
-                chart.Series.Add(new Series { ChartType = SeriesChartType.FastLine });
+                // Series 0/1 and 6 temperature, 2/3 current, 4/5 control variable.
+                chart.Series.Add(new Series { ChartType = SeriesChartType.FastLine, ChartArea = areas[i % 6 / 2] });
             }
             return chart;
         }

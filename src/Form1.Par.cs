@@ -62,6 +62,8 @@ namespace Service_TEC_1089
             Mon(tabPage_Monitor, "Error Parameter", 'I', 107, label_PAR_ERROR_PARAMETER = new Label());
             Mon(tabPage_Monitor, "Object Temperature [°C]", 'F', 1000, label_PAR_OBJ1_TEMPERATURE = new Label());
             Mon(tabPage_Monitor, "Object Sensor Raw ADC Value", 'I', 1041, label_MoniTempObj1_ADC = new Label());
+            Mon(tabPage_Monitor, "Target Object Temperature [°C]", 'F', 1010, label_PAR_TARGET_TEMP = new Label());
+            Mon(tabPage_Monitor, "Control Variable [%]", 'F', 1030, label_PAR_CTRL_VAR1 = new Label());
             Mon(tabPage_Monitor, "Actual Output Current [A]", 'F', 1020, label_PAR_TEC1_Act_I = new Label());
             Mon(tabPage_Monitor, "Actual Output Voltage [V]", 'F', 1021, label_PAR_TEC1_Act_U = new Label());
             Mon(tabPage_Monitor, "Driver Input Voltage [V]", 'F', 1060, label_MPWR = new Label());
