@@ -6,6 +6,5 @@ namespace Service_TEC_1089
         void LUT_OpenCSVFile() { }
         void LUT_EventsCH1() { }
         void LUT_DownloadManager() { }
-        void BootloaderExec() { }
     }
 }

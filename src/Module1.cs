@@ -4,7 +4,7 @@ namespace Service_TEC_1089
 {
     public enum STimeout { SeSoTimeoutShort, SeSoTimeoutMedium, SeSoTimeoutLong, SeSoTimeoutReset }
 
-    public enum BootloaderSeSoTcpStatuses { Idle, Starting, Erasing, Downloading, Verifying, Error }
+    public enum BootloaderSeSoTcpStatuses { Idle, Starting, Downloading, Verifying, Error }
 
     /// <summary>One lookup-table record: the low byte of Instruction is the instruction (254 ends a table).</summary>
     [StructLayout(LayoutKind.Sequential, Pack = 1)]
