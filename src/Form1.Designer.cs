@@ -27,7 +27,7 @@ namespace Service_TEC_1089
             label_AutoTune_SlowKp, label_AutoTune_SlowTi, label_AutoTune_RampMaxSpeed, label_AutoTune_RampProxWidth,
             label_AutoTuning_DPartDampingValue, label_BootloaderStatus, label_ErrorText,
             label_ControlParInt, label_ControlParFloat, label_ControlLimits, label_ControlStatus,
-            label_PAR_TARGET_TEMP, label_PAR_CTRL_VAR1;
+            label_PAR_TARGET_TEMP, label_PAR_CTRL_VAR1, label_LUT_File, label_LUT_Status;
         internal TextBox textBox_login, textBox_debug, textBox_BootloaderPath, textBox_PAR_TEMP1_REGUL_NOM,
             textBox_PAR_TEC1_Set_I, textBox_PAR_TEC1_Set_U, textBox_PAR_TEMP1_REGUL_KP, textBox_PAR_TEMP1_REGUL_TI,
             textBox_PAR_TEMP1_REGUL_TD, textBox_PAR_TEMP1_REGUL_D_PT1, textBox_PAR_TEMP1_NOM_RAMP_S2,
@@ -61,11 +61,11 @@ namespace Service_TEC_1089
             checkBox_FastChart_ObjTemp1, checkBox_FastChart_Current1, checkBox_FastChart_CtrlV1,
             checkBox_FastChart_ObjT_AutoScale, checkBox_FastChart_Current_AutoScale, checkBox_FastChart_CtrlV_AutoScale,
             checkBox_AutoTune_UseRamp, checkBox_AutoTuning_UseSlowPI_Values, checkBox_AutoTuning_DPartDampingValue;
-        internal ProgressBar progressBar_AutoTune, progressBar_Bootloader;
+        internal ProgressBar progressBar_AutoTune, progressBar_Bootloader, progressBar_LUT;
         internal Chart chart1, chart2;
         internal DataSet dataSet1;
         internal Timer timer_com, timer_ChartRun, timer_SaveMoniData;
-        internal OpenFileDialog openFileDialog_hex, openFileDialog_ini;
+        internal OpenFileDialog openFileDialog_hex, openFileDialog_ini, openFileDialog_LUT;
         internal SaveFileDialog saveFileDialog_CSV, saveFileDialog_mepar, saveFileDialog_ini, saveFileDialog_DSO;
 
         private void InitializeComponent()
@@ -146,7 +146,8 @@ namespace Service_TEC_1089
             Put(tabPage_Maintenance, "Firmware file", textBox_BootloaderPath = new TextBox { Width = 400 }, button_LoadHex = Btn("Load hex"),
                 button_UpdateDevice = Btn("Update device"));
             Put(tabPage_Maintenance, null, progressBar_Bootloader = new ProgressBar(), label_BootloaderStatus = new Label { AutoSize = true });
-            Put(tabPage_Maintenance, "Lookup table", button_LUT_LoadCSVFile = Btn("Load CSV file"), button_LUT_Download = Btn("Download"));
+            Put(tabPage_Maintenance, "Lookup table", button_LUT_LoadCSVFile = Btn("Load CSV file"), label_LUT_File = new Label { AutoSize = true },
+                button_LUT_Download = Btn("Download"), progressBar_LUT = new ProgressBar(), label_LUT_Status = new Label { AutoSize = true });
             Put(tabPage_Maintenance, "Table 1", button_LUT1_Start = Btn("Start"), button_LUT1_Cancel = Btn("Cancel"));
             Put(tabPage_Maintenance, "Table 2", button_LUT2_Start = Btn("Start"), button_LUT2_Cancel = Btn("Cancel"));
             Put(tabPage_Maintenance, "New device address", textBox_SetAddress = new TextBox(), button_SetAddress_Set = Btn("Set address"));
@@ -169,6 +170,7 @@ namespace Service_TEC_1089
             saveFileDialog_CSV = new SaveFileDialog();
             saveFileDialog_mepar = new SaveFileDialog();
             saveFileDialog_DSO = new SaveFileDialog { Filter = "CSV files|*.csv" };
+            openFileDialog_LUT = new OpenFileDialog { Filter = "CSV files|*.csv|All files|*.*" };
             openFileDialog_ini = new OpenFileDialog { Filter = "INI files|*.ini|All files|*.*" };
             saveFileDialog_ini = new SaveFileDialog { Filter = "INI files|*.ini|All files|*.*" };
             timer_com = new Timer(components) { Interval = FTDI_GetTimeToWaitForUSB(), Enabled = true };
