@@ -73,6 +73,12 @@ namespace Service_TEC_1089.Tests
         }
 
 
+        /// <summary>A float's IEEE-754 bits, as the device stores it.</summary>
+        public static uint Bits(float value)
+        {
+            return BitConverter.ToUInt32(BitConverter.GetBytes(value), 0);
+        }
+
         public static int FreePort()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);

@@ -5,11 +5,6 @@ namespace Service_TEC_1089.Tests
 {
     public class AutoTuneTests
     {
-        static uint Bits(float value)
-        {
-            return BitConverter.ToUInt32(BitConverter.GetBytes(value), 0);
-        }
-
         [Fact]
         public void TuningStartsStopsFollowsTheDeviceAndRereadsTheConfiguration()
         {
@@ -22,9 +17,9 @@ namespace Service_TEC_1089.Tests
                 app.Click(f => f.button_AutoTune_Tuning_Start);
                 App.WaitFor(() => app.Device[51000, 1] == 1 && app.Device[51002, 1] == 1, "started");
                 app.Device[51020, 1] = 1;
-                app.Device[51021, 1] = Bits(40f);
+                app.Device[51021, 1] = App.Bits(40f);
                 App.WaitFor(() => app.Ui(f => f.label_AutoTune_Status.Text == "Ramping to Target Temperature..." && f.progressBar_AutoTune.Value == 40), "ramping");
-                app.Device[3000, 1] = Bits(50f);
+                app.Device[3000, 1] = App.Bits(50f);
                 app.Device[51020, 1] = 4;
                 App.WaitFor(() => app.Ui(f => f.textBox_PAR_TEMP1_REGUL_NOM.Text) == "50", "configuration read again");
                 Assert.Equal("8.000 %/°C", app.Ui(f => f.label_AutoTune_Kp.Text));
@@ -43,15 +38,15 @@ namespace Service_TEC_1089.Tests
             {
                 app.WaitConnected();
                 app.Click(f => f.button_AutoTune_Copy);
-                App.WaitFor(() => app.Device[3010, 1] == Bits(8f) && app.Device[3012, 1] == Bits(5f), "PID written");
-                Assert.Equal(Bits(0.1f), app.Device[3003, 1]);
+                App.WaitFor(() => app.Device[3010, 1] == App.Bits(8f) && app.Device[3012, 1] == App.Bits(5f), "PID written");
+                Assert.Equal(App.Bits(0.1f), app.Device[3003, 1]);
                 app.Ui(f => { f.checkBox_AutoTuning_UseSlowPI_Values.Checked = true; f.checkBox_AutoTune_UseRamp.Checked = true; f.checkBox_AutoTuning_DPartDampingValue.Checked = true; });
                 app.Click(f => f.button_AutoTune_Copy);
-                App.WaitFor(() => app.Device[3010, 1] == Bits(4f) && app.Device[3011, 1] == Bits(80f), "slow PI written");
+                App.WaitFor(() => app.Device[3010, 1] == App.Bits(4f) && app.Device[3011, 1] == App.Bits(80f), "slow PI written");
                 Assert.Equal(0u, app.Device[3012, 1]);
-                Assert.Equal(Bits(0.2f), app.Device[3003, 1]);
-                Assert.Equal(Bits(2f), app.Device[3002, 1]);
-                Assert.Equal(Bits(1.5f), app.Device[3013, 1]);
+                Assert.Equal(App.Bits(0.2f), app.Device[3003, 1]);
+                Assert.Equal(App.Bits(2f), app.Device[3002, 1]);
+                Assert.Equal(App.Bits(1.5f), app.Device[3013, 1]);
             }
         }
     }

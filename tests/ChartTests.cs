@@ -33,7 +33,7 @@ namespace Service_TEC_1089.Tests
             using (var app = new App())
             {
                 app.WaitConnected();
-                app.Device[1510, 3] = BitConverter.ToUInt32(BitConverter.GetBytes(30f), 0);
+                app.Device[1510, 3] = App.Bits(30f);
                 app.Click(f => f.button_FastChartLoadData);
                 App.WaitFor(() => app.Ui(f => f.chart2.Series[4].Points.Count) == 100, "samples");
                 Assert.Equal("0.2|30|0.5", app.Ui(f => f.chart2.Series[0].Points[2].XValue.ToString("F1") + "|" + f.chart2.Series[0].Points[2].YValues[0] + "|" + f.chart2.Series[2].Points[2].YValues[0]));

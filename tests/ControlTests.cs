@@ -5,11 +5,6 @@ namespace Service_TEC_1089.Tests
 {
     public class ControlTests
     {
-        static uint Bits(float value)
-        {
-            return BitConverter.ToUInt32(BitConverter.GetBytes(value), 0);
-        }
-
         [Fact]
         public void ControlTabReadsSetsAndReadsLimitsAndShowsARefusal()
         {
@@ -18,7 +13,7 @@ namespace Service_TEC_1089.Tests
                 app.WaitConnected();
                 app.Ui(f => { f.checkBox_EnableDebugOutput.Checked = true; f.textBox_ControlParId.Text = "3000"; f.textBox_ControlParValue.Text = "33.5"; });
                 app.Click(f => f.button_SetAsFloat32Param);
-                App.WaitFor(() => app.Device[3000, 1] == Bits(33.5f), "float set");
+                App.WaitFor(() => app.Device[3000, 1] == App.Bits(33.5f), "float set");
                 app.Click(f => f.button_ParRead);
                 App.WaitFor(() => app.Ui(f => f.label_ControlParFloat.Text) == "33.5", "read");
                 Assert.Contains("TX: #01", app.Ui(f => f.textBox_debug.Text));
@@ -45,7 +40,7 @@ namespace Service_TEC_1089.Tests
             {
                 app.WaitConnected();
                 app.Ui(f => f.checkBox_DisableSericeCom.Checked = true);
-                app.Device[1000, 1] = Bits(40f);
+                app.Device[1000, 1] = App.Bits(40f);
                 System.Threading.Thread.Sleep(500);
                 Assert.Equal("25", app.Ui(f => f.label_PAR_OBJ1_TEMPERATURE.Text));
                 app.Ui(f => f.textBox_ControlParId.Text = "1000");
@@ -64,7 +59,7 @@ namespace Service_TEC_1089.Tests
                 app.WaitConnected();
                 app.Ui(f => f.textBox_PAR_TEMP1_REGUL_KP.Text = "17.5");
                 app.Click(f => f.button_Send_mepar_String);
-                App.WaitFor(() => app.Device[3010, 1] == Bits(17.5f), "mepar sent");
+                App.WaitFor(() => app.Device[3010, 1] == App.Bits(17.5f), "mepar sent");
             }
         }
 

@@ -7,23 +7,18 @@ namespace Service_TEC_1089.Tests
 {
     public class ParameterTests
     {
-        static uint Bits(float value)
-        {
-            return BitConverter.ToUInt32(BitConverter.GetBytes(value), 0);
-        }
-
         [Fact]
         public void ReadConfigShowsTheDevicesValuesAndReportsAFailedRead()
         {
             using (var app = new App())
             {
                 app.WaitConnected();
-                app.Device[3000, 1] = Bits(42.5f);
+                app.Device[3000, 1] = App.Bits(42.5f);
                 app.Device[2010, 1] = 0;
                 app.Click(f => f.button_ReadConfig);
                 App.WaitFor(() => app.Ui(f => f.textBox_PAR_TEMP1_REGUL_NOM.Text == "42.5" && f.label_PAR_TEC_EN1.Text == "Static OFF"), "read");
                 Assert.Equal("Static OFF", app.Ui(f => f.comboBox_PAR_TEC_EN1.SelectedItem));
-                app.Device[3000, 1] = Bits(43.5f);
+                app.Device[3000, 1] = App.Bits(43.5f);
                 Assert.Equal("OK", app.Tcp("Read Config"));
                 Assert.Equal("43.5", app.Ui(f => f.textBox_PAR_TEMP1_REGUL_NOM.Text));
                 lock (app.Device.Store) app.Device.Store.Remove(Device.Key(6100, 1));
@@ -40,13 +35,13 @@ namespace Service_TEC_1089.Tests
                 app.WaitConnected();
                 app.Ui(f => { f.textBox_PAR_TEMP1_REGUL_KP.Text = "12.5"; f.textBox_PAR_TEC1_Set_I.Text = "99"; f.comboBox_PAR_TEC_EN1.SelectedItem = "Static OFF"; });
                 app.Click(f => f.button_WriteConfig);
-                App.WaitFor(() => app.Device[3010, 1] == Bits(12.5f), "Kp written");
+                App.WaitFor(() => app.Device[3010, 1] == App.Bits(12.5f), "Kp written");
                 Assert.Equal(0u, app.Device[2010, 1]);
-                Assert.Equal(Bits(1.0f), app.Device[2020, 1]);
+                Assert.Equal(App.Bits(1.0f), app.Device[2020, 1]);
                 Assert.NotEqual(SystemColors.Window, app.Ui(f => f.textBox_PAR_TEC1_Set_I.BackColor));
                 Assert.Equal("OK", app.Tcp("Set Parameter|Temperature Control.CH1 Nominal Temperature.Target Object Temp|30.5"));
                 Assert.Equal("OK", app.Tcp("Write Config"));
-                Assert.Equal(Bits(30.5f), app.Device[3000, 1]);
+                Assert.Equal(App.Bits(30.5f), app.Device[3000, 1]);
             }
         }
 
@@ -91,7 +86,7 @@ namespace Service_TEC_1089.Tests
                 app.WaitConnected();
                 Assert.Equal("510|42|150|12345", app.Ui(f => f.label_uc_Version.Text + "|" + f.label_uc_BuildNumber.Text + "|" + f.labelM_PAR_VER_HW_VERSION.Text + "|" + f.labelM_PAR_VER_HW_SERNR.Text));
                 Assert.Equal("123456789ABCDEF001234567", app.Tcp("Get Parameter|Monitor.UniqueId"));
-                app.Device[1000, 1] = Bits(30.5f);
+                app.Device[1000, 1] = App.Bits(30.5f);
                 app.Device[105, 1] = 60;
                 App.WaitFor(() => app.Ui(f => f.label_PAR_OBJ1_TEMPERATURE.Text) == "30.5", "monitor");
                 Assert.Equal("30.5", app.Tcp("Get Parameter|Monitor.CH1 Temperature Measurement.Object Temperature"));
