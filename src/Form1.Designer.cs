@@ -103,8 +103,8 @@ namespace Service_TEC_1089
             Put(tabPage_Monitor, "Error Text", label_ErrorText = new Label { AutoSize = true });
             Put(tabPage_Monitor, "Unique Id", label_UniqueId = new Label { AutoSize = true });
             Put(tabPage_Monitor, null, button_StartLogFile = Btn("Start log file"), button_StopLogFile = Btn("Stop log file"));
-            Put(tabPage_Monitor, "Monitor history interval [s]", textBox_MonitorLogInterval = new TextBox { Text = "1" }, button_SetMonitorlogIntervall = Btn("Set interval"),
-                button_ExportLoggedDataToCSV = Btn("Export to CSV"), checkBox_ExportAllValuesToCSV = Chk("Export all values"),
+            Put(tabPage_Monitor, "Monitor history interval [s]", textBox_MonitorLogInterval = new TextBox { Text = "1" }, button_SetMonitorlogIntervall = Btn("Set interval"));
+            Put(tabPage_Monitor, null, button_ExportLoggedDataToCSV = Btn("Export to CSV"), checkBox_ExportAllValuesToCSV = Chk("Export all values"),
                 button_ClearMonitorData = Btn("Clear"));
             Put(tabPage_Chart, null, checkBox_Chart_ObjTemp1 = Chk("Object Temperature"), checkBox_Chart_Current1 = Chk("Output Current"),
                 checkBox_Chart_CtrVar1 = Chk("Control Variable"));
@@ -238,6 +238,7 @@ namespace Service_TEC_1089
             button_ExportConfig.Enabled = button_create_meparFile.Enabled = button_UpdateDevice.Enabled = button_DSO_StopLogging.Enabled = false;
             checkBox_Chart_ObjTemp1.Checked = checkBox_Chart_Current1.Checked = checkBox_Chart_CtrVar1.Checked = true;
             checkBox_FastChart_ObjTemp1.Checked = checkBox_FastChart_Current1.Checked = checkBox_FastChart_CtrlV1.Checked = true;
+            comboBox_AutoTune_ThermalModelSpeed.SelectedIndex = 0;
             checkBox_FastChart_ObjT_AutoScale.Checked = checkBox_FastChart_Current_AutoScale.Checked = checkBox_FastChart_CtrlV_AutoScale.Checked = true;
             ChartInit();
         }
@@ -245,12 +246,12 @@ namespace Service_TEC_1089
         TabPage Page(string text)
         {
             var page = new TabPage(text);
-            page.Controls.Add(new FlowLayoutPanel { Dock = DockStyle.Fill, AutoScroll = true, FlowDirection = FlowDirection.LeftToRight });
+            page.Controls.Add(new FlowLayoutPanel { Dock = DockStyle.Fill, AutoScroll = true, FlowDirection = FlowDirection.TopDown });
             tabControl1.TabPages.Add(page);
             return page;
         }
 
-        /// <summary>Puts one row on the page: the caption (if any), then the controls.</summary>
+        /// <summary>Puts one row on the page, below the last (the rows wrap into columns): the caption (if any), then the controls.</summary>
         void Put(TabPage page, string caption, params Control[] controls)
         {
             var row = new FlowLayoutPanel { AutoSize = true };
@@ -260,7 +261,6 @@ namespace Service_TEC_1089
             }
             row.Controls.AddRange(controls);
             page.Controls[0].Controls.Add(row);
-            ((FlowLayoutPanel)page.Controls[0]).SetFlowBreak(row, true);
         }
 
         static Button Btn(string text)
