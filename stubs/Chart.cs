@@ -1,6 +1,7 @@
 // Stand-in for System.Windows.Forms.DataVisualization.Charting, compiled off Windows because Mono's charting
 // assembly throws NotImplementedException. Only the members the program calls. It draws each enabled series as a
-// line in its chart area (the areas stacked top to bottom); an axis limit of NaN scales to the data.
+// line in its chart area (the areas stacked top to bottom); an axis limit of NaN scales to the data. A change of points,
+// series or axis limits redraws it.
 using System.Collections.ObjectModel;
 using System.Drawing;
 using System.Linq;
@@ -16,13 +17,13 @@ namespace System.Windows.Forms.DataVisualization.Charting
         public Chart()
         {
             Series = new SeriesCollection(this);
-            ChartAreas = new Collection<ChartArea>();
+            ChartAreas = new ChartAreaCollection(this);
             BackColor = Color.White;
             DoubleBuffered = true;
         }
 
         public SeriesCollection Series { get; private set; }
-        public Collection<ChartArea> ChartAreas { get; private set; }
+        public ChartAreaCollection ChartAreas { get; private set; }
 
         protected override void OnPaint(PaintEventArgs e)
         {
@@ -69,6 +70,22 @@ namespace System.Windows.Forms.DataVisualization.Charting
         protected override void InsertItem(int index, Series item)
         {
             item.Points.Changed = chart.Invalidate;
+            base.InsertItem(index, item);
+        }
+    }
+
+    public class ChartAreaCollection : Collection<ChartArea>
+    {
+        readonly Chart chart;
+
+        public ChartAreaCollection(Chart chart)
+        {
+            this.chart = chart;
+        }
+
+        protected override void InsertItem(int index, ChartArea item)
+        {
+            item.AxisY.Changed = chart.Invalidate;
             base.InsertItem(index, item);
         }
     }
@@ -142,12 +159,19 @@ namespace System.Windows.Forms.DataVisualization.Charting
 
     public class Axis
     {
-        public Axis()
+        double minimum = double.NaN, maximum = double.NaN;
+        internal Action Changed;
+
+        public double Minimum
         {
-            Minimum = Maximum = double.NaN;
+            get { return minimum; }
+            set { minimum = value; Changed?.Invoke(); }
         }
 
-        public double Minimum { get; set; }
-        public double Maximum { get; set; }
+        public double Maximum
+        {
+            get { return maximum; }
+            set { maximum = value; Changed?.Invoke(); }
+        }
     }
 }
