@@ -16,14 +16,14 @@ namespace System.Windows.Forms.DataVisualization.Charting
 
         public Chart()
         {
-            Series = new SeriesCollection(this);
-            ChartAreas = new ChartAreaCollection(this);
+            Series = new ElementCollection<Series>(s => s.Points.Changed = Invalidate);
+            ChartAreas = new ElementCollection<ChartArea>(a => a.AxisY.Changed = Invalidate);
             BackColor = Color.White;
             DoubleBuffered = true;
         }
 
-        public SeriesCollection Series { get; private set; }
-        public ChartAreaCollection ChartAreas { get; private set; }
+        public ElementCollection<Series> Series { get; private set; }
+        public ElementCollection<ChartArea> ChartAreas { get; private set; }
 
         protected override void OnPaint(PaintEventArgs e)
         {
@@ -58,34 +58,19 @@ namespace System.Windows.Forms.DataVisualization.Charting
         }
     }
 
-    public class SeriesCollection : Collection<Series>
+    /// <summary>Series or chart areas; each added one is handed to the chart first, so its changes redraw it.</summary>
+    public class ElementCollection<T> : Collection<T>
     {
-        readonly Chart chart;
+        readonly Action<T> added;
 
-        public SeriesCollection(Chart chart)
+        public ElementCollection(Action<T> added)
         {
-            this.chart = chart;
+            this.added = added;
         }
 
-        protected override void InsertItem(int index, Series item)
+        protected override void InsertItem(int index, T item)
         {
-            item.Points.Changed = chart.Invalidate;
-            base.InsertItem(index, item);
-        }
-    }
-
-    public class ChartAreaCollection : Collection<ChartArea>
-    {
-        readonly Chart chart;
-
-        public ChartAreaCollection(Chart chart)
-        {
-            this.chart = chart;
-        }
-
-        protected override void InsertItem(int index, ChartArea item)
-        {
-            item.AxisY.Changed = chart.Invalidate;
+            added(item);
             base.InsertItem(index, item);
         }
     }
