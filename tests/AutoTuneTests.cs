@@ -42,11 +42,11 @@ namespace Service_TEC_1089.Tests
                 Assert.Equal(App.Bits(0.1f), app.Device[3003, 1]);
                 app.Ui(f => { f.checkBox_AutoTuning_UseSlowPI_Values.Checked = true; f.checkBox_AutoTune_UseRamp.Checked = true; f.checkBox_AutoTuning_DPartDampingValue.Checked = true; });
                 app.Click(f => f.button_AutoTune_Copy);
-                App.WaitFor(() => app.Device[3010, 1] == App.Bits(4f) && app.Device[3011, 1] == App.Bits(80f), "slow PI written");
+                App.WaitFor(() => app.Device[3010, 1] == App.Bits(4f) && app.Device[3013, 1] == App.Bits(1.5f), "slow PI written");
+                Assert.Equal(App.Bits(80f), app.Device[3011, 1]);
                 Assert.Equal(0u, app.Device[3012, 1]);
                 Assert.Equal(App.Bits(0.2f), app.Device[3003, 1]);
                 Assert.Equal(App.Bits(2f), app.Device[3002, 1]);
-                Assert.Equal(App.Bits(1.5f), app.Device[3013, 1]);
             }
         }
     }
