@@ -417,9 +417,9 @@ namespace Service_TEC_1089
 			{
 				switch (Module1.kd)
 				{
-					// Start listening for connections
+					// Start listening for connections from this machine only
 					case 0:
-						TcpListener tcpListener = new TcpListener(IPAddress.Any, Module1.lf);
+						TcpListener tcpListener = new TcpListener(IPAddress.Loopback, Module1.lf);
 						SeSoTCP_Listener = tcpListener;
 						tcpListener.Start();
 						Module1.kd = 1;
@@ -432,6 +432,7 @@ namespace Service_TEC_1089
 						{
 							TcpClient tcpClient = SeSoTCP_Listener.AcceptTcpClient();
 							SeSoTCP_Client = tcpClient;
+							tcpClient.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.KeepAlive, true);
 							SeSoTCP_Stream = tcpClient.GetStream();
 							SeSoTCP_RxMessage = "";
 							Module1.kd = 2;
@@ -441,7 +442,13 @@ namespace Service_TEC_1089
 					// Client is here, let's check for message
 					case 2:
 						SeSoTCP_TxMesssage = ">";
-						if (SeSoTCP_Stream.DataAvailable)
+						// Readable without data: the client has closed or lost the connection, wait for the next one
+						if (SeSoTCP_Client.Client.Poll(0, SelectMode.SelectRead) && !SeSoTCP_Stream.DataAvailable)
+						{
+							SeSoTCP_Client.Close();
+							Module1.kd = 1;
+						}
+						else if (SeSoTCP_Stream.DataAvailable)
 						{
 							byte[] array = new byte[1024];
 							int count = SeSoTCP_Stream.Read(array, 0, array.Length);
@@ -503,7 +510,7 @@ namespace Service_TEC_1089
 						string value = SeSoTCP_TxMesssage + Environment.NewLine;
 						SeSoTCP_TxMesssage = value;
 						byte[] bytes = System.Text.Encoding.ASCII.GetBytes(value);
-						SeSoTCP_Stream.Write(bytes, 0, bytes.Length);
+						SeSoTCP_Client.Client.Send(bytes, 0, bytes.Length, SocketFlags.None, out SocketError sendError);
 						Module1.kd = 2;
 						break;
 				}

@@ -119,7 +119,8 @@ namespace Service_TEC_1089
                 if (Fields[1] == "Load Hardware depending Default Settings")
                 {
                     SeSoTCP_SetComboBox(comboBox_ExpertTempLoadDefault, Fields[2]);
-                    ExpTempLoadDefault_CopySettings();
+                    if (Convert.ToString(comboBox_ExpertTempLoadDefault.SelectedItem) == Fields[2])
+                        ExpTempLoadDefault_CopySettings();
                 }
                 else
                     SeSoTCP_AddTxMessage("Error Field 1 Parameter not supported");

@@ -1,4 +1,6 @@
 using System;
+using System.Linq;
+using System.Net.NetworkInformation;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -49,6 +51,12 @@ namespace Service_TEC_1089.Tests
             using (var app = new App())
             {
                 app.WaitConnected();
+                foreach (IPAddress address in NetworkInterface.GetAllNetworkInterfaces().SelectMany(n => n.GetIPProperties().UnicastAddresses).Select(a => a.Address)
+                    .Where(a => a.AddressFamily == AddressFamily.InterNetwork && !IPAddress.IsLoopback(a)))
+                {
+                    Assert.Throws<SocketException>(() => new TcpClient(address.ToString(), Module1.lf));
+                }
+                new TcpClient("127.0.0.1", Module1.lf).Close();
                 Assert.Equal("OK", app.Tcp("Is Connected"));
                 Assert.Equal("Command not supported", app.Tcp("Foo"));
                 Assert.Equal("OK<Command not supported", app.Tcp("Is Connected<Foo"));
