@@ -56,7 +56,7 @@ namespace Service_TEC_1089
                 Module1.UpdateDeviceRequest = false;
                 Bootloader_SetStatus(BootloaderSeSoTcpStatuses.Idle, 100);
                 timer_com.Interval = FTDI_GetTimeToWaitForUSB();
-                Module1.le = true;
+                Module1.ResetPending = true;
                 CommError();
             }
         }
@@ -76,7 +76,7 @@ namespace Service_TEC_1089
             {
                 request[i] = (byte)payload[i];
             }
-            bool failed = BL_Query((byte)Module1.mx, (uint)payload.Length, request) || RxLength != 4;
+            bool failed = BL_Query((byte)Module1.DeviceAddress, (uint)payload.Length, request) || RxLength != 4;
             if (failed)
             {
                 BootloaderErrorGeneral("The device did not answer.");

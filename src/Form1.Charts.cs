@@ -53,7 +53,7 @@ namespace Service_TEC_1089
 
         void GraphFunctions_Run()
         {
-            if (!Module1.mz)
+            if (!Module1.ServedDeviceConnected)
             {
                 return;
             }
@@ -155,7 +155,7 @@ namespace Service_TEC_1089
 
         void DSO_Run()
         {
-            if (DSO_StreamWriter != null && Module1.mz)
+            if (DSO_StreamWriter != null && Module1.ServedDeviceConnected)
             {
                 DSO_StreamWriter.WriteLine(string.Join(";", (DateTime.Now - DSO_Start).TotalSeconds.ToString("F3"),
                     label_PAR_OBJ1_TEMPERATURE.Tag, label_PAR_TEC1_Act_I.Tag, label_PAR_CTRL_VAR1.Tag));

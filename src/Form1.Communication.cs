@@ -15,10 +15,10 @@ namespace Service_TEC_1089
     {
         unsafe void Stop_Log_file()
         {
-            if (Module1.lx != null)
+            if (Module1.LogFile != null)
             {
-                Module1.fclose(Module1.lx);
-                Module1.lx = null;
+                Module1.fclose(Module1.LogFile);
+                Module1.LogFile = null;
             }
         }
         unsafe void strcpy_wc(sbyte* Dest, char* Src)
@@ -244,9 +244,9 @@ namespace Service_TEC_1089
 
         unsafe bool BL_Query(byte adress, UInt32 Length, byte* ucTx_Data)
         {
-            // While not connected (Module1.na false), the query is skipped and reported as true
+            // While not connected (Module1.Connected false), the query is skipped and reported as true
             // rather than sent.
-            if (Module1.na)
+            if (Module1.Connected)
             {
                 return ME_Query(adress, Length, ucTx_Data);
             }
@@ -255,7 +255,7 @@ namespace Service_TEC_1089
 
         unsafe bool ME_Query(byte adress, UInt32 Length, byte* ucTx_Data)
         {
-            if (false == Module1.na)
+            if (false == Module1.Connected)
             {
                 return true;
             }
@@ -272,7 +272,7 @@ namespace Service_TEC_1089
         {
             // Returns 1 while not connected. The other Set methods below follow the same
             // convention.
-            if (false == Module1.na)
+            if (false == Module1.Connected)
             {
                 return 1;
             }
@@ -285,7 +285,7 @@ namespace Service_TEC_1089
 
         unsafe bool Service_Query(byte adress, UInt32 Length, byte* ucTx_Data)
         {
-            if (false == Module1.na)
+            if (false == Module1.Connected)
             {
                 return true;
             }
@@ -295,7 +295,7 @@ namespace Service_TEC_1089
 
         unsafe byte Service_Set(byte adress, UInt32 Length, byte* ucTx_Buffer)
         {
-            if (false == Module1.na)
+            if (false == Module1.Connected)
             {
                 return 1;
             }
@@ -304,7 +304,7 @@ namespace Service_TEC_1089
 
         unsafe bool Control_Query(byte adress, UInt32 Length, byte* ucTx_Data)
         {
-            if (false == Module1.na)
+            if (false == Module1.Connected)
             {
                 return true;
             }
@@ -313,7 +313,7 @@ namespace Service_TEC_1089
 
         unsafe byte Control_Set(byte adress, uint ucLength, byte* ucTx_Buffer)
         {
-            if (Module1.na != true)
+            if (Module1.Connected != true)
 			{
 				return 1;
 			}
@@ -321,14 +321,14 @@ namespace Service_TEC_1089
         }
         unsafe bool _Query(sbyte type, byte adress, UInt32 Length, byte* ucTx_Data)
         {
-            if (false == Module1.na)
+            if (false == Module1.Connected)
             {
                 return true;
             }
-            // The caller's address is always overwritten with the configured Module1.mx, so the
+            // The caller's address is always overwritten with the configured Module1.DeviceAddress, so the
             // adress argument has no effect on queries.
-            adress = (byte)Module1.mx;
-            if (true == Module1.lq)
+            adress = (byte)Module1.DeviceAddress;
+            if (true == Module1.UseEthernet)
             {
                 return ETH_Query(type, adress, Length, ucTx_Data);
             }
@@ -337,17 +337,17 @@ namespace Service_TEC_1089
 
         unsafe byte _Set(sbyte type, byte adress, UInt32 ucLength, byte* ucTx_Buffer)
         {
-            if (false == Module1.na)
+            if (false == Module1.Connected)
             {
                 return 1;
             }
             // Address 255 is passed through unchanged. Every other address is replaced by
-            // Module1.mx.
+            // Module1.DeviceAddress.
             if (adress != 255)
             {
-                adress = (byte)Module1.mx;
+                adress = (byte)Module1.DeviceAddress;
             }
-            if (true == Module1.lq)
+            if (true == Module1.UseEthernet)
             {
                 return ETH_Set(type, adress, ucLength, ucTx_Buffer);
             }
@@ -356,8 +356,8 @@ namespace Service_TEC_1089
 
         Int32 FTDI_GetRandomTimeToWaitForUSB()
         {
-            // When Module1.ld is set, all USB waits shrink to 1 ms.
-            if (true == Module1.ld)
+            // When Module1.FastUsbWaits is set, all USB waits shrink to 1 ms.
+            if (true == Module1.FastUsbWaits)
             {
                 return 1;
             }
@@ -366,7 +366,7 @@ namespace Service_TEC_1089
         }
         Int32 FTDI_GetTimeToWaitForUSB()
         {
-            if (true == Module1.ld)
+            if (true == Module1.FastUsbWaits)
 			{
 			    return 1;
 			}
@@ -396,9 +396,9 @@ namespace Service_TEC_1089
         void CommunicationManagement()
         {
             // The timer is stopped while one polling pass runs so that passes cannot overlap. Its
-            // final state is restored from Module1.ly at the end.
+            // final state is restored from Module1.PollingEnabled at the end.
             timer_com.Enabled = false;
-            if (true == Module1.lq)
+            if (true == Module1.UseEthernet)
             {
                 ETH_ComManagement();
             }
@@ -406,9 +406,9 @@ namespace Service_TEC_1089
             {
                 FTDI_ComManagement();
             }
-            // The configuration buttons are only usable while Module1.mz is set, and are refreshed
+            // The configuration buttons are only usable while Module1.ServedDeviceConnected is set, and are refreshed
             // on every pass.
-            if (true == Module1.mz)
+            if (true == Module1.ServedDeviceConnected)
             {
                 button_ReadConfig.Enabled = true;
                 button_WriteConfig.Enabled = true;
@@ -421,19 +421,19 @@ namespace Service_TEC_1089
                 button_Send_mepar_String.Enabled = false;
             }
             PAR_Config(8);
-            if ((true == Module1.mz)||(true == Module1.my))
+            if ((true == Module1.ServedDeviceConnected)||(true == Module1.BootloaderConnected))
             {
                 BootloaderRun();
-                // A pending reset sets Module1.le first so that the communication failure expected
+                // A pending reset sets Module1.ResetPending first so that the communication failure expected
                 // during the reset does not raise the error dialog in CommError.
                 if ((true == Module1.ResetRequest))
                 {
                     Module1.ResetRequest = false;
-                    Module1.le = true;
+                    Module1.ResetPending = true;
                     CommSetTimeout(STimeout.SeSoTimeoutMedium);
                     ResetTheDevice();
                 }
-                if (true == Module1.mz)
+                if (true == Module1.ServedDeviceConnected)
                 {
                     // Service-channel work is skipped when service communication is disabled.
                     // Control events and monitor logging still run.
@@ -454,7 +454,7 @@ namespace Service_TEC_1089
             DSO_Run();
             SetStateInfo();
             SeSoTCP_Run();
-            timer_com.Enabled = Module1.ly;
+            timer_com.Enabled = Module1.PollingEnabled;
         }
 
 
@@ -469,30 +469,30 @@ namespace Service_TEC_1089
             UpdateUniqueId();
             button_ExportConfig.Enabled=true;
             button_create_meparFile.Enabled = true;
-            // Clearing Module1.le ends the reset window, so later communication failures are
+            // Clearing Module1.ResetPending ends the reset window, so later communication failures are
             // reported again.
-            Module1.le = false;
+            Module1.ResetPending = false;
         }
 
 
         void CommError()
         {
-            // Only the first failure while connected acts. Clearing Module1.na makes repeat calls
+            // Only the first failure while connected acts. Clearing Module1.Connected makes repeat calls
             // do nothing until the connection is made again.
-            if (Module1.na)
+            if (Module1.Connected)
             {
-                Module1.mz = false;
-                Module1.mw = false;
-                Module1.my = false;
-                Module1.na = false;
+                Module1.ServedDeviceConnected = false;
+                Module1.WrongDeviceConnected = false;
+                Module1.BootloaderConnected = false;
+                Module1.Connected = false;
                 ResetGraphicalElementsUponComError();
-                // During an intentional reset (Module1.le set), the link is left open and no error
+                // During an intentional reset (Module1.ResetPending set), the link is left open and no error
                 // is shown.
-                if (!Module1.le)
+                if (!Module1.ResetPending)
                 {
                     label_status.Text = "Communication error with Device";
                     panel_connect.BackColor = System.Drawing.Color.Red;
-                    if (true == Module1.lq)
+                    if (true == Module1.UseEthernet)
                     {
                         ETH_CommError();
                     }
@@ -501,7 +501,7 @@ namespace Service_TEC_1089
                         FTDI_CommError();
                     }
                     // Reconnection is retried by the timer after 2000 ms, or after 1 ms when
-                    // Module1.ld is set.
+                    // Module1.FastUsbWaits is set.
                     timer_com.Enabled = true;
                     timer_com.Interval = FTDI_GetTimeToWaitForUSB();
                 }
@@ -509,7 +509,7 @@ namespace Service_TEC_1089
         }
 
         /// <summary>
-        /// Sets the pair Module1.ng / Module1.lr for each timeout class. The long class allows up
+        /// Sets the pair Module1.ReadTimeout / Module1.AnswerTimeout for each timeout class. The long class allows up
         /// to 10000 / 32000.
         /// </summary>
         void CommSetTimeout(STimeout Timeout)
@@ -517,20 +517,20 @@ namespace Service_TEC_1089
             switch(Timeout)
             {
                 case (STimeout.SeSoTimeoutShort):
-                    Module1.ng = 300;
-                    Module1.lr = 3000;
+                    Module1.ReadTimeout = 300;
+                    Module1.AnswerTimeout = 3000;
                     break;
                 case (STimeout.SeSoTimeoutMedium):
-                    Module1.ng = 100;
-                    Module1.lr = 3000;
+                    Module1.ReadTimeout = 100;
+                    Module1.AnswerTimeout = 3000;
                     break;
                 case (STimeout.SeSoTimeoutLong):
-                    Module1.ng = 10000;
-                    Module1.lr = 32000;
+                    Module1.ReadTimeout = 10000;
+                    Module1.AnswerTimeout = 32000;
                     break;
                 case (STimeout.SeSoTimeoutReset):
-                    Module1.ng = 1000;
-                    Module1.lr = 3000;
+                    Module1.ReadTimeout = 1000;
+                    Module1.AnswerTimeout = 3000;
                     break;
                 default:
                     System.Windows.Forms.MessageBox.Show("CommSetTimeout: unexpected case!", "RGB Service Software", MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -543,20 +543,20 @@ namespace Service_TEC_1089
             {
                 Module1.ReadConfigRequest = false;
                 PAR_Config(0);
-                if (false == Module1.mz)
+                if (false == Module1.ServedDeviceConnected)
                 {
                     MessageBox.Show("Read Configuration Error", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
             }
             // The write step (PAR_Config(2)) is followed by PAR_Config(1). The result is checked
-            // through Module1.mz afterwards.
+            // through Module1.ServedDeviceConnected afterwards.
             if (Module1.WriteConfigRequest)
             {
                 Module1.WriteConfigRequest = false;
                 PAR_Config(2);
                 PAR_Config(1);
 
-                if (false == Module1.mz)
+                if (false == Module1.ServedDeviceConnected)
                 {
                     MessageBox.Show("Write Configuration Error", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
@@ -915,7 +915,7 @@ namespace Service_TEC_1089
                 case 10: label_AutoTune_Status.Text = "Error. Check Error Number!"; break;
             }
             // Autotune is finished:
-            if ((Module1.kg == 1) || (Module1.kg == 2) || (Module1.kg == 3))
+            if ((Module1.AutoTuneLastStatus == 1) || (Module1.AutoTuneLastStatus == 2) || (Module1.AutoTuneLastStatus == 3))
             {
                 if ((status == 0) || (status == 4) || (status == 10))
                 {
@@ -923,7 +923,7 @@ namespace Service_TEC_1089
                     button_ReadConfig_Click(this, null);
                 }
             }
-            Module1.kg = status;
+            Module1.AutoTuneLastStatus = status;
 			
 			
             if (Module1.AutoTuneStartRequest)

@@ -90,7 +90,7 @@ namespace Service_TEC_1089
             byte* request = stackalloc byte[2];
             request[0] = (byte)'R';
             request[1] = (byte)'S';
-            Module1.le = true;
+            Module1.ResetPending = true;
             Control_Set(0, 2, request);
             CommError();
             return true;
@@ -118,7 +118,7 @@ namespace Service_TEC_1089
             byte address;
             if (byte.TryParse(textBox_ServiceComAddress.Text, out address))
             {
-                Module1.mx = address;
+                Module1.DeviceAddress = address;
             }
         }
 
@@ -130,7 +130,7 @@ namespace Service_TEC_1089
                 Module1.SetAddressRequest = false;
                 if (byte.TryParse(textBox_SetAddress.Text, out address) && PAR_Write(2051, 1, address, 255))
                 {
-                    Module1.mx = address;
+                    Module1.DeviceAddress = address;
                 }
             }
             ChekAdsSelfTestTriggerButtons();

@@ -26,7 +26,7 @@ namespace Service_TEC_1089
             }
             mode[0] = (sbyte)'w';
             mode[1] = 0;
-            Module1.lx = Module1.fopen(name, mode);
+            Module1.LogFile = Module1.fopen(name, mode);
             Log_WriteLine("Time of day [ms]", i => ParTable[i].Caption);
         }
 
@@ -40,7 +40,7 @@ namespace Service_TEC_1089
         /// <summary>Writes one tab-separated line to the log file, if one is open: first, then each monitor value's column.</summary>
         unsafe void Log_WriteLine(string first, Func<int, string> column)
         {
-            if (Module1.lx == null)
+            if (Module1.LogFile == null)
             {
                 return;
             }
@@ -50,7 +50,7 @@ namespace Service_TEC_1089
             {
                 strcpy_wc(text, source);
             }
-            Module1.fputs(text, Module1.lx);
+            Module1.fputs(text, Module1.LogFile);
         }
 
         /// <summary>Writes every configuration field ("id_instance=value" under [Configuration]); the error text, or null.</summary>
@@ -158,7 +158,7 @@ namespace Service_TEC_1089
                     table.Columns.Add(ParTable[i].Caption);
                 }
             }
-            if (Module1.mz)
+            if (Module1.ServedDeviceConnected)
             {
                 table.Rows.Add(new object[] { DateTime.Now.ToString("HH:mm:ss") }.Concat(Enumerable.Range(0, ParTable.Count).Where(PAR_IsMonitor).Select(i => BulkParRecord_LabelValues[i].Tag)).ToArray());
             }

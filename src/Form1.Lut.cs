@@ -86,7 +86,7 @@ namespace Service_TEC_1089
                 AddUcHex(request + 4, (byte)LUT_Sent);
                 AddUlHex(request + 6, LUT_Table[LUT_Sent].Instruction);
                 AddUlHex(request + 14, (uint)LUT_Table[LUT_Sent].Value);
-                if (ME_Set((byte)Module1.mx, 22, request) != 0)
+                if (ME_Set((byte)Module1.DeviceAddress, 22, request) != 0)
                 {
                     LUT_Sent = -1;
                     LUT_ErrorMsg(ComErrorCode != 0 ? "The device refused the table (error " + ComErrorCode + ")." : "Communication error during the download.");

@@ -142,7 +142,7 @@ namespace Service_TEC_1089
         {
             byte* request = stackalloc byte[9];
             value = 0;
-            if (ME_Query((byte)Module1.mx, PAR_Request(request, "?VR", id, instance), request) || RxLength != 8)
+            if (ME_Query((byte)Module1.DeviceAddress, PAR_Request(request, "?VR", id, instance), request) || RxLength != 8)
             {
                 return false;
             }
@@ -255,7 +255,7 @@ namespace Service_TEC_1089
 
         /// <summary>
         /// Runs the parameter table: 9 identification, 0 read the configuration into the controls (clears
-        /// Module1.mz on failure), 2 take and check the input values, 1 send the checked ones (hardware
+        /// Module1.ServedDeviceConnected on failure), 2 take and check the input values, 1 send the checked ones (hardware
         /// configuration only with Module1.HwConfigAccess) and read them back, 4 monitor values, 8 colour the bad
         /// input fields, 10 append the values that 1 sends to meparData.
         /// </summary>
@@ -283,7 +283,7 @@ namespace Service_TEC_1089
                     case 0:
                         if (config && !PAR_ReadRecord(i, true))
                         {
-                            Module1.mz = false;
+                            Module1.ServedDeviceConnected = false;
                             return;
                         }
                         break;
@@ -294,7 +294,7 @@ namespace Service_TEC_1089
                         if (send)
                         {
                             PAR_Write(r.Id, r.Instance, r.Value);
-                            if (!Module1.na || !PAR_ReadRecord(i, true))
+                            if (!Module1.Connected || !PAR_ReadRecord(i, true))
                             {
                                 return;
                             }
@@ -321,7 +321,7 @@ namespace Service_TEC_1089
         /// <summary>Shows the device status as text, the error number's text and the bar values.</summary>
         void SetStateInfo()
         {
-            if (!Module1.mz)
+            if (!Module1.ServedDeviceConnected)
             {
                 return;
             }
@@ -363,7 +363,7 @@ namespace Service_TEC_1089
             }
         }
 
-        /// <summary>Sets the hardware variant (li/lj/lk) from the hardware version and fills both expert dropdowns.</summary>
+        /// <summary>Sets the hardware variant (Module1.HwVariant1/2/3) from the hardware version and fills both expert dropdowns.</summary>
         void ExpObjectRCurrent_Run()
         {
             uint version;
@@ -371,9 +371,9 @@ namespace Service_TEC_1089
             {
                 return;
             }
-            Module1.li = version < 200;
-            Module1.lj = version >= 200 && version < 300;
-            Module1.lk = version >= 300;
+            Module1.HwVariant1 = version < 200;
+            Module1.HwVariant2 = version >= 200 && version < 300;
+            Module1.HwVariant3 = version >= 300;
             ExpObjectRCurrent_FillDropdown();
             ExpObjectIOUT2_FillDropdown();
         }
@@ -418,13 +418,13 @@ namespace Service_TEC_1089
             }
         }
 
-        /// <summary>Restarts the device; the link loss that follows falls in the reset window (Module1.le).</summary>
+        /// <summary>Restarts the device; the link loss that follows falls in the reset window (Module1.ResetPending).</summary>
         unsafe void ResetTheDevice()
         {
             byte* request = stackalloc byte[2];
             request[0] = (byte)'R';
             request[1] = (byte)'S';
-            ME_Set((byte)Module1.mx, 2, request);
+            ME_Set((byte)Module1.DeviceAddress, 2, request);
             CommError();
         }
 

@@ -350,9 +350,9 @@ namespace Service_TEC_1089
 			comboBox_TempMeasCh1_ISource.Enabled = true;
 			comboBox_TempMeasCh1_ISource.Items.Clear();
 			
-			if (!Module1.lj && !Module1.li)
+			if (!Module1.HwVariant2 && !Module1.HwVariant1)
 			{
-				if (Module1.lk)
+				if (Module1.HwVariant3)
 				{
 					comboBox_TempMeasCh1_ISource.Items.Add((object)"");
 					comboBox_TempMeasCh1_ISource.Items.Add((object)"OFF");
@@ -383,9 +383,9 @@ namespace Service_TEC_1089
 		{
 			comboBox_PAR_TOBJ_IOUT21.Enabled = true;
 			comboBox_PAR_TOBJ_IOUT21.Items.Clear();
-			if (!Module1.lj && !Module1.li)
+			if (!Module1.HwVariant2 && !Module1.HwVariant1)
 			{
-				if (Module1.lk)
+				if (Module1.HwVariant3)
 				{
 					comboBox_PAR_TOBJ_IOUT21.Items.Add((object)"");
 					comboBox_PAR_TOBJ_IOUT21.Items.Add((object)"OFF");
@@ -413,16 +413,16 @@ namespace Service_TEC_1089
 		{
 			bool flag = true;
 			
-			if (Module1.lg)
+			if (Module1.TcpInterfaceEnabled)
 			{
-				switch (Module1.kd)
+				switch (Module1.TcpInterfaceState)
 				{
 					// Start listening for connections from this machine only
 					case 0:
-						TcpListener tcpListener = new TcpListener(IPAddress.Loopback, Module1.lf);
+						TcpListener tcpListener = new TcpListener(IPAddress.Loopback, Module1.TcpInterfacePort);
 						SeSoTCP_Listener = tcpListener;
 						tcpListener.Start();
-						Module1.kd = 1;
+						Module1.TcpInterfaceState = 1;
 
 						break;
 					
@@ -435,7 +435,7 @@ namespace Service_TEC_1089
 							tcpClient.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.KeepAlive, true);
 							SeSoTCP_Stream = tcpClient.GetStream();
 							SeSoTCP_RxMessage = "";
-							Module1.kd = 2;
+							Module1.TcpInterfaceState = 2;
 						}
 						break;
 					
@@ -446,7 +446,7 @@ namespace Service_TEC_1089
 						if (SeSoTCP_Client.Client.Poll(0, SelectMode.SelectRead) && !SeSoTCP_Stream.DataAvailable)
 						{
 							SeSoTCP_Client.Close();
-							Module1.kd = 1;
+							Module1.TcpInterfaceState = 1;
 						}
 						else if (SeSoTCP_Stream.DataAvailable)
 						{
@@ -485,18 +485,18 @@ namespace Service_TEC_1089
 								ProcessMessage(SeSoTCP_RxMessage.Substring(num, num2 - num));
 								// Clear RX-Buffer
 								SeSoTCP_RxMessage = "";
-								Module1.kd = 3;
+								Module1.TcpInterfaceState = 3;
 							}
 						}
 						break;
 					
 					case 3:
 						// Check for message status
-						if (Module1.mz == flag)
+						if (Module1.ServedDeviceConnected == flag)
 						{
 							SeSoTCP_TxMesssage = SeSoTCP_TxMesssage.Replace("!OK_IF_NO_COM_ERROR!", "OK");
 						}
-						else if (Module1.mw)
+						else if (Module1.WrongDeviceConnected)
 						{
 							SeSoTCP_TxMesssage = SeSoTCP_TxMesssage.Replace("!OK_IF_NO_COM_ERROR!", "WORNG_VERSION_CONNECTED");
 						}
@@ -511,7 +511,7 @@ namespace Service_TEC_1089
 						SeSoTCP_TxMesssage = value;
 						byte[] bytes = System.Text.Encoding.ASCII.GetBytes(value);
 						SeSoTCP_Client.Client.Send(bytes, 0, bytes.Length, SocketFlags.None, out SocketError sendError);
-						Module1.kd = 2;
+						Module1.TcpInterfaceState = 2;
 						break;
 				}
 			}
@@ -629,7 +629,7 @@ namespace Service_TEC_1089
 
 		private void TCPIF_IsConnected(string[] Fields)
 		{
-			if (Module1.le)
+			if (Module1.ResetPending)
 			{
 				SeSoTCP_AddTxMessage("Reset is pending");
 			}

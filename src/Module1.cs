@@ -17,16 +17,21 @@ namespace Service_TEC_1089
     /// <summary>The program's globals and native calls.</summary>
     static unsafe class Module1
     {
-        // Link state: na connected, mz served device, mw wrong device, my firmware update only, le reset window.
-        public static bool na, mz, mw, my, le;
-        // Settings: lq Ethernet, ld fast USB waits, lg TCP interface on, lf its port; DeviceIp/DevicePort the Ethernet device.
-        public static bool lq, ld, lg;
-        public static int lf;
+        // Link state: connected; to a device this program serves (configuration usable); to another device or
+        // version; to a device that only takes a firmware update. ResetPending: the reset window, when the expected
+        // link loss raises no error.
+        public static bool Connected, ServedDeviceConnected, WrongDeviceConnected, BootloaderConnected, ResetPending;
+        // Settings: DeviceIp/DevicePort the Ethernet device.
+        public static bool UseEthernet, FastUsbWaits, TcpInterfaceEnabled;
+        public static int TcpInterfacePort;
         public static string DeviceIp = "127.0.0.1";
         public static int DevicePort = 50000;
-        public static int mx = 1, ng = 300, lr = 3000, lu, kg, kd;
-        public static bool ly = true, li, lj, lk, HwConfigAccess;
-        public static void* lx;
+        // ReadTimeout and AnswerTimeout [ms] as CommSetTimeout sets them; TcpInterfaceState the command interface's step.
+        public static int DeviceAddress = 1, ReadTimeout = 300, AnswerTimeout = 3000, lu, AutoTuneLastStatus, TcpInterfaceState;
+        // PollingEnabled: the polling timer stays on. HwVariant1/2/3: the hardware variant, which chooses the current
+        // source and IOUT2 lists.
+        public static bool PollingEnabled = true, HwVariant1, HwVariant2, HwVariant3, HwConfigAccess;
+        public static void* LogFile;
         public static void* FtdiHandle;
         public static uint TimerResolution = 7777;
         public static bool BootloaderInteractive = true;

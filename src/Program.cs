@@ -18,12 +18,12 @@ namespace Service_TEC_1089
         internal static void ReadSettings()
         {
             var s = ConfigurationManager.AppSettings;
-            Module1.lq = bool.Parse(s["Ethernet"]);
+            Module1.UseEthernet = bool.Parse(s["Ethernet"]);
             Module1.DeviceIp = s["DeviceIp"];
             Module1.DevicePort = int.Parse(s["DevicePort"]);
-            Module1.lg = bool.Parse(s["TcpInterface"]);
-            Module1.lf = int.Parse(s["TcpInterfacePort"]);
-            Module1.ld = bool.Parse(s["FastUsbWaits"]);
+            Module1.TcpInterfaceEnabled = bool.Parse(s["TcpInterface"]);
+            Module1.TcpInterfacePort = int.Parse(s["TcpInterfacePort"]);
+            Module1.FastUsbWaits = bool.Parse(s["FastUsbWaits"]);
         }
     }
 }

@@ -44,11 +44,11 @@ namespace Service_TEC_1089.Tests
                 field.SetValue(null, field.FieldType.IsPointer ? null : field.FieldType.IsValueType ? Activator.CreateInstance(field.FieldType) : null);
             }
             typeof(Module1).TypeInitializer.Invoke(null, null);
-            Module1.lq = ethernet;
+            Module1.UseEthernet = ethernet;
             Module1.DevicePort = port;
-            Module1.lg = true;
-            Module1.lf = FreePort();
-            Module1.ld = true;
+            Module1.TcpInterfaceEnabled = true;
+            Module1.TcpInterfacePort = FreePort();
+            Module1.FastUsbWaits = true;
             var ready = new ManualResetEvent(false);
             ui = new Thread(() =>
             {
@@ -135,7 +135,7 @@ namespace Service_TEC_1089.Tests
 
         public void WaitConnected()
         {
-            WaitFor(() => Ui(f => Module1.mz && f.label_status.Text == "Connected" && !Module1.le), "connected");
+            WaitFor(() => Ui(f => Module1.ServedDeviceConnected && f.label_status.Text == "Connected" && !Module1.ResetPending), "connected");
         }
 
         /// <summary>Sends one message to the TCP command interface and returns its answer without '>' and newline.</summary>
@@ -143,7 +143,7 @@ namespace Service_TEC_1089.Tests
         {
             if (client == null)
             {
-                client = new TcpClient("127.0.0.1", Module1.lf) { ReceiveTimeout = 30000 };
+                client = new TcpClient("127.0.0.1", Module1.TcpInterfacePort) { ReceiveTimeout = 30000 };
             }
             byte[] bytes = Encoding.ASCII.GetBytes(">" + message + "\r");
             client.GetStream().Write(bytes, 0, bytes.Length);

@@ -71,7 +71,7 @@ namespace Service_TEC_1089.Tests
                 app.WaitConnected();
                 app.Ui(f => f.textBox_SetAddress.Text = "5");
                 app.Click(f => f.button_SetAddress_Set);
-                App.WaitFor(() => app.Device[2051, 1] == 5 && Module1.mx == 5, "new address");
+                App.WaitFor(() => app.Device[2051, 1] == 5 && Module1.DeviceAddress == 5, "new address");
                 Assert.Equal("OK", app.Tcp("Is Connected"));
                 app.Ui(f => f.textBox_ServiceComAddress.Text = "7");
                 app.Click(f => f.button_SetDeviceAddressForServiceCom);

@@ -54,9 +54,9 @@ namespace Service_TEC_1089.Tests
                 foreach (IPAddress address in NetworkInterface.GetAllNetworkInterfaces().SelectMany(n => n.GetIPProperties().UnicastAddresses).Select(a => a.Address)
                     .Where(a => a.AddressFamily == AddressFamily.InterNetwork && !IPAddress.IsLoopback(a)))
                 {
-                    Assert.Throws<SocketException>(() => new TcpClient(address.ToString(), Module1.lf));
+                    Assert.Throws<SocketException>(() => new TcpClient(address.ToString(), Module1.TcpInterfacePort));
                 }
-                new TcpClient("127.0.0.1", Module1.lf).Close();
+                new TcpClient("127.0.0.1", Module1.TcpInterfacePort).Close();
                 Assert.Equal("OK", app.Tcp("Is Connected"));
                 Assert.Equal("Command not supported", app.Tcp("Foo"));
                 Assert.Equal("OK<Command not supported", app.Tcp("Is Connected<Foo"));
