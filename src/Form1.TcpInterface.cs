@@ -643,148 +643,146 @@ namespace Service_TEC_1089
 		{
 			try
 			{
-				string Value = Fields[1];
-				string fullName;
-				fullName = Fields[2];
-				fullName = fullName.Replace("$3E", ">");
+				string name = Fields[1];
+				string value = Fields[2].Replace("$3E", ">");
 
 
-					if (Value == "Temperature Control.CH1 Nominal Temperature.Target Object Temp")
+					if (name == "Temperature Control.CH1 Nominal Temperature.Target Object Temp")
 					{
-						SeSoTCP_SetTextBox(textBox_PAR_TEMP1_REGUL_NOM, fullName);
+						SeSoTCP_SetTextBox(textBox_PAR_TEMP1_REGUL_NOM, value);
 					}
-					else if (Value == "Operation.CH1 Output Stage Enable.Output Enable")
+					else if (name == "Operation.CH1 Output Stage Enable.Output Enable")
 					{
-					SeSoTCP_SetComboBox(comboBox_PAR_TEC_EN1, fullName);
+					SeSoTCP_SetComboBox(comboBox_PAR_TEC_EN1, value);
 					}
-					else if (Value == "Operation.CH1 Output Stage.Set Current")
+					else if (name == "Operation.CH1 Output Stage.Set Current")
 					{
-					SeSoTCP_SetTextBox(textBox_PAR_TEC1_Set_I, fullName);
+					SeSoTCP_SetTextBox(textBox_PAR_TEC1_Set_I, value);
 					}
-					else if (Value == "Operation.CH1 Output Stage.Set Voltage")
+					else if (name == "Operation.CH1 Output Stage.Set Voltage")
 					{
-						SeSoTCP_SetTextBox(textBox_PAR_TEC1_Set_U, fullName);
+						SeSoTCP_SetTextBox(textBox_PAR_TEC1_Set_U, value);
 					}
-					else if (Value == "Expert.Temperature Measurement.CH1 Object.PGA Gain")
+					else if (name == "Expert.Temperature Measurement.CH1 Object.PGA Gain")
 					{
-						SeSoTCP_SetComboBox(comboBox_TempMeasCh1PGAGain, fullName);
+						SeSoTCP_SetComboBox(comboBox_TempMeasCh1PGAGain, value);
 					}
-					else if (Value == "Expert.Temperature Measurement.CH1 Object.PGA Bypass")
+					else if (name == "Expert.Temperature Measurement.CH1 Object.PGA Bypass")
 					{
-						SeSoTCP_SetComboBox(comboBox_PAR_TOBJ_PGA_BYPASS1, fullName);
+						SeSoTCP_SetComboBox(comboBox_PAR_TOBJ_PGA_BYPASS1, value);
 					}
-					else if (Value == "Expert.Temperature Measurement.CH1 Object.Current Source")
+					else if (name == "Expert.Temperature Measurement.CH1 Object.Current Source")
 					{
-						SeSoTCP_SetComboBox(comboBox_TempMeasCh1_ISource, fullName);
+						SeSoTCP_SetComboBox(comboBox_TempMeasCh1_ISource, value);
 					}
-					else if (Value == "Expert.Temperature Measurement.CH1 Object.Current Source 2 Out")
+					else if (name == "Expert.Temperature Measurement.CH1 Object.Current Source 2 Out")
 					{
-						SeSoTCP_SetComboBox(comboBox_PAR_TOBJ_IOUT21, fullName);
+						SeSoTCP_SetComboBox(comboBox_PAR_TOBJ_IOUT21, value);
 					}
-					else if (Value == "Expert.Temperature Measurement.CH1 Object.Measurement Type")
+					else if (name == "Expert.Temperature Measurement.CH1 Object.Measurement Type")
 					{
-						SeSoTCP_SetComboBox(comboBox_PAR_TOBJ_MEAS_TYPE1, fullName);
+						SeSoTCP_SetComboBox(comboBox_PAR_TOBJ_MEAS_TYPE1, value);
 					}
-					else if (Value == "Expert.Temperature Measurement.CH1 Object.ADC Rs")
+					else if (name == "Expert.Temperature Measurement.CH1 Object.ADC Rs")
 					{
-						SeSoTCP_SetTextBox(textBox_PAR_ME_TOBJ_RV1, fullName);
+						SeSoTCP_SetTextBox(textBox_PAR_ME_TOBJ_RV1, value);
 					}
-					else if (Value == "Expert.Temperature Measurement.CH1 Object.ADC Rp")
+					else if (name == "Expert.Temperature Measurement.CH1 Object.ADC Rp")
 					{
-						SeSoTCP_SetTextBox(textBox_PAR_TOBJ_RP1, fullName);
+						SeSoTCP_SetTextBox(textBox_PAR_TOBJ_RP1, value);
 					}
-					else if (Value == "Expert.Temperature Measurement.CH1 Object.ADC Calibration Offset")
+					else if (name == "Expert.Temperature Measurement.CH1 Object.ADC Calibration Offset")
 					{
-						SeSoTCP_SetTextBox(textBox_PAR_TO1_ADCADJ_A0, fullName);
+						SeSoTCP_SetTextBox(textBox_PAR_TO1_ADCADJ_A0, value);
 					}
-					else if (Value == "Expert.Temperature Measurement.CH1 Object.ADC Calibration Gain")
+					else if (name == "Expert.Temperature Measurement.CH1 Object.ADC Calibration Gain")
 					{
-						SeSoTCP_SetTextBox(textBox_PAR_TO1_ADCADJ_A1, fullName);
+						SeSoTCP_SetTextBox(textBox_PAR_TO1_ADCADJ_A1, value);
 					}
-					else if (Value == "Expert.Misc.CH1 Output Stage Controller Limit.Error Delay")
+					else if (name == "Expert.Misc.CH1 Output Stage Controller Limit.Error Delay")
 					{
-						SeSoTCP_SetTextBox(textBox_PAR_SUPPLY_LIM_ERR_TIME1, fullName);
+						SeSoTCP_SetTextBox(textBox_PAR_SUPPLY_LIM_ERR_TIME1, value);
 					}
-					else if (Value == "Expert.ADS Self Check.CH1 Settings.Set Trigger")
+					else if (name == "Expert.ADS Self Check.CH1 Settings.Set Trigger")
 					{
 						Module1.AdsSelfTestTrigger1Request = true;
 						SeSoTCP_AddTxMessage("OK");
 					}
-					else if (Value == "ME.System Settings.Hardware Version")
+					else if (name == "ME.System Settings.Hardware Version")
 					{
-					SeSoTCP_SetTextBox(textBox_PAR_VER_HW_VERSION, fullName);
+					SeSoTCP_SetTextBox(textBox_PAR_VER_HW_VERSION, value);
 					}
-					else if (Value == "ME.System Settings.Serial Number")
+					else if (name == "ME.System Settings.Serial Number")
 					{
-						SeSoTCP_SetTextBox(textBox_PAR_VER_HW_SERNR, fullName);
+						SeSoTCP_SetTextBox(textBox_PAR_VER_HW_SERNR, value);
 					}
-					else if (Value == "ME.System Settings.Device Type")
+					else if (name == "ME.System Settings.Device Type")
 					{
-						SeSoTCP_SetTextBox(textBox_PAR_DEVICE_TYPE, fullName);
+						SeSoTCP_SetTextBox(textBox_PAR_DEVICE_TYPE, value);
 					}
-					else if (Value == "ME.System Settings.Input Voltage Range")
+					else if (name == "ME.System Settings.Input Voltage Range")
 					{
-						SeSoTCP_SetComboBox(comboBox_PAR_IN_VOLT_RANGE, fullName);
+						SeSoTCP_SetComboBox(comboBox_PAR_IN_VOLT_RANGE, value);
 					}
-					else if (Value == "ME.Hardware Tests")
+					else if (name == "ME.Hardware Tests")
 					{
-						SeSoTCP_SetComboBox(comboBox_PAR_HW_TEST_MODE, fullName);
+						SeSoTCP_SetComboBox(comboBox_PAR_HW_TEST_MODE, value);
 					}
-					else if (Value == "ME.Limitations.Min Firmware Version")
+					else if (name == "ME.Limitations.Min Firmware Version")
 					{
-						SeSoTCP_SetTextBox(textBox_PAR_MIN_FW_VERSION, fullName);
+						SeSoTCP_SetTextBox(textBox_PAR_MIN_FW_VERSION, value);
 					}
-					else if (Value == "LDD OffsetVoltageGreen")
+					else if (name == "LDD OffsetVoltageGreen")
 					{
-						SeSoTCP_SetTextBox(textBox_PAR_LDD_CAL_OS_VOS2, fullName);
+						SeSoTCP_SetTextBox(textBox_PAR_LDD_CAL_OS_VOS2, value);
 					}
-					else if (Value == "LDD OffsetVoltageRed")
+					else if (name == "LDD OffsetVoltageRed")
 					{
-						SeSoTCP_SetTextBox(textBox_PAR_LDD_CAL_OS_VOS3, fullName);
+						SeSoTCP_SetTextBox(textBox_PAR_LDD_CAL_OS_VOS3, value);
 					}
-					else if (Value == "LDD OffsetVoltageBlue")
+					else if (name == "LDD OffsetVoltageBlue")
 					{
-						SeSoTCP_SetTextBox(textBox_PAR_LDD_CAL_OS_VOS1, fullName);
+						SeSoTCP_SetTextBox(textBox_PAR_LDD_CAL_OS_VOS1, value);
 					}
-					else if (Value == "LDD EnableGreen")
+					else if (name == "LDD EnableGreen")
 					{
-						SeSoTCP_SetComboBox(comboBox_PAR_LDD_DIG_EN2, fullName);
+						SeSoTCP_SetComboBox(comboBox_PAR_LDD_DIG_EN2, value);
 					}
-					else if (Value == "LDD EnableRed")
+					else if (name == "LDD EnableRed")
 					{
-						SeSoTCP_SetComboBox(comboBox_PAR_LDD_DIG_EN3, fullName);
+						SeSoTCP_SetComboBox(comboBox_PAR_LDD_DIG_EN3, value);
 					}
-					else if (Value == "LDD EnableBlue")
+					else if (name == "LDD EnableBlue")
 					{
-						SeSoTCP_SetComboBox(comboBox_PAR_LDD_DIG_EN1, fullName);
+						SeSoTCP_SetComboBox(comboBox_PAR_LDD_DIG_EN1, value);
 					}
-					else if (Value == "LDD GainResistorGreen")
+					else if (name == "LDD GainResistorGreen")
 					{
-						SeSoTCP_SetTextBox(textBox_PAR_LDD_CAL_G_RES2, fullName);
+						SeSoTCP_SetTextBox(textBox_PAR_LDD_CAL_G_RES2, value);
 					}
-					else if (Value == "LDD GainResistorRed")
+					else if (name == "LDD GainResistorRed")
 					{
-						SeSoTCP_SetTextBox(textBox_PAR_LDD_CAL_G_RES3, fullName);
+						SeSoTCP_SetTextBox(textBox_PAR_LDD_CAL_G_RES3, value);
 					}
-					else if (Value == "LDD GainResistorBlue")
+					else if (name == "LDD GainResistorBlue")
 					{
-						SeSoTCP_SetTextBox(textBox_PAR_LDD_CAL_G_RES1, fullName);
+						SeSoTCP_SetTextBox(textBox_PAR_LDD_CAL_G_RES1, value);
 					}
-					else if (Value == "LDD DigitalInputVoltageGreen")
+					else if (name == "LDD DigitalInputVoltageGreen")
 					{
-						SeSoTCP_SetTextBox(textBox_PAR_LDD_DIG_VAL_VOLT2, fullName);
+						SeSoTCP_SetTextBox(textBox_PAR_LDD_DIG_VAL_VOLT2, value);
 					}
-					else if (Value == "LDD DigitalInputVoltageRed")
+					else if (name == "LDD DigitalInputVoltageRed")
 					{
-						SeSoTCP_SetTextBox(textBox_PAR_LDD_DIG_VAL_VOLT3, fullName);
+						SeSoTCP_SetTextBox(textBox_PAR_LDD_DIG_VAL_VOLT3, value);
 					}
-					else if (Value == "LDD DigitalInputVoltageBlue")
+					else if (name == "LDD DigitalInputVoltageBlue")
 					{
-						SeSoTCP_SetTextBox(textBox_PAR_LDD_DIG_VAL_VOLT1, fullName);
+						SeSoTCP_SetTextBox(textBox_PAR_LDD_DIG_VAL_VOLT1, value);
 					}
-					else if (Value == "LDD ModulationMode")
+					else if (name == "LDD ModulationMode")
 					{
-						SeSoTCP_SetComboBox(comboBox_PAR_LDD_MODE, fullName);
+						SeSoTCP_SetComboBox(comboBox_PAR_LDD_MODE, value);
 					}
 					else
 					{
