@@ -4,10 +4,7 @@ using System.IO;
 using System.Windows.Forms;
 using System.Windows.Forms.DataVisualization.Charting;
 using System.Xml;
-using System.Runtime.ExceptionServices;
-using System.Runtime.InteropServices;
 using System.Runtime.CompilerServices;
-using System.Collections.ObjectModel;
 
 namespace Service_TEC_1089
 {
@@ -15,7 +12,7 @@ namespace Service_TEC_1089
     {
         private void SeSoTCP_SetComboBox(ComboBox comboBoxValue, string Value)
         {
-            comboBoxValue.SelectedItem = (object) Value;
+            comboBoxValue.SelectedItem = Value;
             if (comboBoxValue.SelectedItem != null)
             {
                 if (Convert.ToString(comboBoxValue.SelectedItem) == Value)
@@ -101,11 +98,11 @@ namespace Service_TEC_1089
             {
                 int Instance = (int) Convert.ToUInt32(Fields[1]);
                 int Parameter = (int) Convert.ToUInt32(Fields[2]);
-                this.SeSoTCP_ReadMeComPar(Instance, Parameter);
+                SeSoTCP_ReadMeComPar(Instance, Parameter);
             }
             catch (Exception ex)
             {
-                this.SeSoTCP_AddTxMessage("ERROR Exception: " + ex.Message);
+                SeSoTCP_AddTxMessage("ERROR Exception: " + ex.Message);
             }
         }
         private void SeSoTCP_ReadLabel(Label labelValue)
@@ -176,7 +173,7 @@ namespace Service_TEC_1089
                         SeSoTCP_AddTxMessage("RDP Level 1");
                     else if (Level == 2)
                         SeSoTCP_AddTxMessage("RDP Level 2");
-                    else if (Level == (int) byte.MaxValue)
+                    else if (Level == byte.MaxValue)
                         SeSoTCP_AddTxMessage("TEC Com Error");
                     else
                         SeSoTCP_AddTxMessage("RDP Level unknown");
@@ -185,11 +182,11 @@ namespace Service_TEC_1089
                 {
                     byte DesiredLevel;
                     if (Fields[2] == "RDP Level 0")
-                        DesiredLevel = (byte) 0;
+                        DesiredLevel = 0;
                     else if (Fields[2] == "RDP Level 1")
-                        DesiredLevel = (byte) 1;
+                        DesiredLevel = 1;
                     else if (Fields[2] == "RDP Level 2")
-                        DesiredLevel = (byte) 2;
+                        DesiredLevel = 2;
                     else
                     {
                         SeSoTCP_AddTxMessage("Unknown RDP Level");
@@ -211,25 +208,23 @@ namespace Service_TEC_1089
         {
             try
             {
-                string str = Fields[1];
-                if (str == "Start")
+                string command = Fields[1];
+                if (command == "Start")
                 {
                     textBox_BootloaderPath.Text = Fields[2];
                     Module1.BootloaderInteractive = false;
                     Module1.UpdateDeviceRequest = true;
                     SeSoTCP_AddTxMessage("OK");
                 }
-                else if (str == "Get Status")
+                else if (command == "Get Status")
                 {
-                    string str1 = Enum.GetName(typeof(BootloaderSeSoTcpStatuses),
-                        (object) BootloaderSeSoTcpStatus);
+                    string status = Enum.GetName(typeof(BootloaderSeSoTcpStatuses), BootloaderSeSoTcpStatus);
                     string text = BootloaderSeSoTcpErrorText.Replace("\n", ". ");
-                    double num = 100.0 / (double) progressBar_Bootloader.Maximum;
-                    double num2 = progressBar_Bootloader.Value * num;
-                    SeSoTCP_AddTxMessage(str1 + "|" + string.Format("{0:F0}", num2) + "|" + text);
+                    double percent = progressBar_Bootloader.Value * (100.0 / progressBar_Bootloader.Maximum);
+                    SeSoTCP_AddTxMessage(status + "|" + string.Format("{0:F0}", percent) + "|" + text);
                 }
                 else
-                    SeSoTCP_AddTxMessage("Unknown sub command: " + str);
+                    SeSoTCP_AddTxMessage("Unknown sub command: " + command);
             }
             catch (Exception ex)
             {
@@ -264,7 +259,7 @@ namespace Service_TEC_1089
             if (DSO_StreamWriter != null)
             {
                 DSO_StreamWriter.Close();
-                DSO_StreamWriter = (StreamWriter) null;
+                DSO_StreamWriter = null;
             }
 
             button_DSO_StartLogging.Enabled = true;
@@ -454,7 +449,7 @@ namespace Service_TEC_1089
             if (e.KeyCode != Keys.Return)
                 return;
             e.Handled = true;
-            button_login_Click((object) null, (EventArgs) null);
+            button_login_Click(null, null);
         }
 
         private void button_Chart_Temp_Set_Click(object sender, EventArgs e)
@@ -469,18 +464,18 @@ namespace Service_TEC_1089
 
         private void checkBox_Chart_ObjTemp1_CheckedChanged(object sender, EventArgs e)
         {
-            ((Collection<Series>) chart1.Series)[0].Enabled = checkBox_Chart_ObjTemp1.Checked;
-            ((Collection<Series>) chart1.Series)[6].Enabled = checkBox_Chart_ObjTemp1.Checked;
+            chart1.Series[0].Enabled = checkBox_Chart_ObjTemp1.Checked;
+            chart1.Series[6].Enabled = checkBox_Chart_ObjTemp1.Checked;
         }
 
         private void checkBox_Chart_Current1_CheckedChanged(object sender, EventArgs e)
         {
-            ((Collection<Series>) chart1.Series)[2].Enabled = checkBox_Chart_Current1.Checked;
+            chart1.Series[2].Enabled = checkBox_Chart_Current1.Checked;
         }
 
         private void checkBox_Chart_CtrVar1_CheckedChanged(object sender, EventArgs e)
         {
-            ((Collection<Series>) chart1.Series)[4].Enabled = checkBox_Chart_CtrVar1.Checked;
+            chart1.Series[4].Enabled = checkBox_Chart_CtrVar1.Checked;
         }
 
         private void timer_SaveMoniData_Tick(object sender, EventArgs e)
@@ -590,17 +585,17 @@ namespace Service_TEC_1089
 
         private void checkBox_FastChart_ObjTemp1_CheckedChanged(object sender, EventArgs e)
         {
-            ((Collection<Series>) chart2.Series)[0].Enabled = checkBox_FastChart_ObjTemp1.Checked;
+            chart2.Series[0].Enabled = checkBox_FastChart_ObjTemp1.Checked;
         }
 
         private void checkBox_FastChart_Current1_CheckedChanged(object sender, EventArgs e)
         {
-            ((Collection<Series>) chart2.Series)[2].Enabled = checkBox_FastChart_Current1.Checked;
+            chart2.Series[2].Enabled = checkBox_FastChart_Current1.Checked;
         }
 
         private void checkBox_FastChart_CtrlV1_CheckedChanged(object sender, EventArgs e)
         {
-            ((Collection<Series>) chart2.Series)[4].Enabled = checkBox_FastChart_CtrlV1.Checked;
+            chart2.Series[4].Enabled = checkBox_FastChart_CtrlV1.Checked;
         }
 
         private void checkBox_FastChart_ObjT_AutoScale_CheckedChanged(object sender, EventArgs e)
@@ -796,10 +791,9 @@ namespace Service_TEC_1089
         {
         }
 
-        [HandleProcessCorruptedStateExceptions]
-        protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+        protected override void Dispose(bool disposing)
         {
-            if (A_0)
+            if (disposing)
             {
                 try
                 {

@@ -278,21 +278,21 @@ namespace Service_TEC_1089
 		
 		private unsafe void LUT_AddCRC_ToTable(sLUT_Data_Record* Rec)
 		{
-			int num = 0;
+			int count = 0;
 			sLUT_Data_Record *ptr = Rec;
 			
-			uint num2 = (uint)uint.MaxValue;
-			while ((*(uint *) ptr & 0xFF) != 254)
+			uint crc = uint.MaxValue;
+			while ((ptr->Instruction & 0xFF) != 254)
 			{
-				num2 = (uint)LUT_AddCRC(num2, (void*)ptr);
-				num = num + 1;
-				ptr = (sLUT_Data_Record*)((byte*)ptr + 8);
-				if (num >= 8192)
+				crc = LUT_AddCRC(crc, ptr);
+				count++;
+				ptr++;
+				if (count >= 8192)
 				{
 					break;
 				}
 			}
-			*(int*)((byte*)Rec + num * 8 + 4) = (int)num2;
+			Rec[count].Value = (int)crc;
 		}
 		
 
@@ -411,17 +411,14 @@ namespace Service_TEC_1089
 		#region TCPIF
 		private void SeSoTCP_Run()
 		{
-			bool flag = true;
-			
 			if (Module1.TcpInterfaceEnabled)
 			{
 				switch (Module1.TcpInterfaceState)
 				{
 					// Start listening for connections from this machine only
 					case 0:
-						TcpListener tcpListener = new TcpListener(IPAddress.Loopback, Module1.TcpInterfacePort);
-						SeSoTCP_Listener = tcpListener;
-						tcpListener.Start();
+						SeSoTCP_Listener = new TcpListener(IPAddress.Loopback, Module1.TcpInterfacePort);
+						SeSoTCP_Listener.Start();
 						Module1.TcpInterfaceState = 1;
 
 						break;
@@ -430,10 +427,9 @@ namespace Service_TEC_1089
 					case 1:
 						if (SeSoTCP_Listener.Pending())
 						{
-							TcpClient tcpClient = SeSoTCP_Listener.AcceptTcpClient();
-							SeSoTCP_Client = tcpClient;
-							tcpClient.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.KeepAlive, true);
-							SeSoTCP_Stream = tcpClient.GetStream();
+							SeSoTCP_Client = SeSoTCP_Listener.AcceptTcpClient();
+							SeSoTCP_Client.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.KeepAlive, true);
+							SeSoTCP_Stream = SeSoTCP_Client.GetStream();
 							SeSoTCP_RxMessage = "";
 							Module1.TcpInterfaceState = 2;
 						}
@@ -455,10 +451,10 @@ namespace Service_TEC_1089
 							SeSoTCP_RxMessage += System.Text.Encoding.ASCII.GetString(array, 0, count);
 							
 							// Extract message
-							int num, num2, i;
+							int start, end, i;
 
-							num = -1;
-							num2 = -1;
+							start = -1;
+							end = -1;
 							i = 0;
 							if (0 < SeSoTCP_RxMessage.Length)
 							{
@@ -466,12 +462,12 @@ namespace Service_TEC_1089
 								{
 									if (SeSoTCP_RxMessage[i] == '>')
 									{
-										num = i;
+										start = i;
 									}
 
 									if (SeSoTCP_RxMessage[i] == '\r')
 									{
-										num2 = i;
+										end = i;
 										break;
 									}
 									i = i + 1;
@@ -479,10 +475,10 @@ namespace Service_TEC_1089
 								while (i < SeSoTCP_RxMessage.Length);
 							}
 
-							if (num != -1 && num2 != -1 && num < num2)
+							if (start != -1 && end != -1 && start < end)
 							{
-								num++;
-								ProcessMessage(SeSoTCP_RxMessage.Substring(num, num2 - num));
+								start++;
+								ProcessMessage(SeSoTCP_RxMessage.Substring(start, end - start));
 								// Clear RX-Buffer
 								SeSoTCP_RxMessage = "";
 								Module1.TcpInterfaceState = 3;
@@ -492,7 +488,7 @@ namespace Service_TEC_1089
 					
 					case 3:
 						// Check for message status
-						if (Module1.ServedDeviceConnected == flag)
+						if (Module1.ServedDeviceConnected)
 						{
 							SeSoTCP_TxMesssage = SeSoTCP_TxMesssage.Replace("!OK_IF_NO_COM_ERROR!", "OK");
 						}
@@ -507,9 +503,8 @@ namespace Service_TEC_1089
 						
 						// Send
 						SeSoTCP_TxMesssage = SeSoTCP_TxMesssage.Substring(0, SeSoTCP_TxMesssage.Length - 1);
-						string value = SeSoTCP_TxMesssage + Environment.NewLine;
-						SeSoTCP_TxMesssage = value;
-						byte[] bytes = System.Text.Encoding.ASCII.GetBytes(value);
+						SeSoTCP_TxMesssage += Environment.NewLine;
+						byte[] bytes = System.Text.Encoding.ASCII.GetBytes(SeSoTCP_TxMesssage);
 						SeSoTCP_Client.Client.Send(bytes, 0, bytes.Length, SocketFlags.None, out SocketError sendError);
 						Module1.TcpInterfaceState = 2;
 						break;
