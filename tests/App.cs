@@ -19,7 +19,7 @@ namespace Service_TEC_1089.Tests
     /// <summary>
     /// The program as Program.Main starts it (settings in Module1, then Form1 in a message loop on its own STA
     /// thread) against the device stand-in on a free loopback port, with the TCP command interface on.
-    /// Dialogs are closed as they open, and their captions are kept in Dialogs.
+    /// Dialogs of its own thread are closed as they open, and their captions are kept in Dialogs.
     /// </summary>
     public sealed class App : IDisposable
     {
@@ -57,7 +57,7 @@ namespace Service_TEC_1089.Tests
                 var closer = new System.Windows.Forms.Timer { Interval = 50, Enabled = true };
                 closer.Tick += (s, e) =>
                 {
-                    foreach (Form dialog in Application.OpenForms.Cast<Form>().Where(f => f != Form).ToList())
+                    foreach (Form dialog in Application.OpenForms.Cast<Form>().Where(f => f != Form && !f.InvokeRequired).ToList())
                     {
                         lock (Dialogs) Dialogs.Add(dialog.Text);
                         dialog.Close();
@@ -67,6 +67,7 @@ namespace Service_TEC_1089.Tests
                 Application.Run(Form);
                 closer.Dispose();
             });
+            ui.IsBackground = true;
             ui.SetApartmentState(ApartmentState.STA);
             ui.Start();
             Assert.True(ready.WaitOne(30000), "window did not open");
@@ -163,8 +164,9 @@ namespace Service_TEC_1089.Tests
                 client.Close();
             }
             Ui(f => f.Close());
-            ui.Join(10000);
+            bool ended = ui.Join(10000);
             Device.Stop();
+            Assert.True(ended, "window thread did not end");
             Assert.DoesNotContain(Dialogs, d => d.StartsWith("Exception"));
         }
     }
